@@ -226,7 +226,7 @@ namespace Isolation
                 }
                 else switch (Cfg.FriendDeadMode.Value)
                 {
-                    case FriendDeadModeOption.EnvOnly: EnvOnly = true; break;
+                    case FriendDeadModeOption.EnvironmentOnly: EnvOnly = true; break;
                     // Any other FriendDeadMode value leaves the normal Alone handling in place.
                     case FriendDeadModeOption.Off: frozen = true; break;
                 }

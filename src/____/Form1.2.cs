@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading;
 using OSGeo.GDAL;
-using OSGeo.OSR;
-using OSGeo.OGR;
 using System.Security.Cryptography;
 
 namespace 测绘截图

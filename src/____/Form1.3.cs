@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using OSGeo.GDAL;
-using OSGeo.OSR;
 using System.Threading;
 using System.Collections.Generic;
 

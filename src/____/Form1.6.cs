@@ -86,7 +86,7 @@ namespace 测绘截图
                             MessageBox.Show("Format mismatch!", "Error");
                             br.Close();
                             bw.Close();
-                            File.Delete("Merged.bin");
+                            File.Delete("merged.bin");
                             return;
                         }
                         br.BaseStream.Position = len;
@@ -407,7 +407,7 @@ namespace 测绘截图
             int[] c1 = new int[poslist.Count];
             int[] c2 = new int[neglist.Count];
 
-            if (poslist.Count > 1)
+            if (poslist.Count > 0)
             {
                 // Tied P values all take the highest rank in their tie group. Example: sorted
                 // 0.001, 0.002, 0.002 get ranks 1, 3, 3, so with n = 100 the factors are 100, 33.3
@@ -422,7 +422,7 @@ namespace 测绘截图
                 }
             }
 
-            if (neglist.Count > 1)
+            if (neglist.Count > 0)
             {
                 c2[neglist.Count - 1] = neglist.Count;
                 for (int a = neglist.Count - 2; a >= 0; a--)
@@ -560,7 +560,7 @@ namespace 测绘截图
 
         private void toolStripButton7_Click_1(object sender, EventArgs e)
         {
-            Process.Start("manual.pdf");
+            Process.Start("xdg-open", "manual.pdf");
         }
 
         private void button16_Click(object sender, EventArgs e)

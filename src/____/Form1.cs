@@ -168,7 +168,7 @@ namespace 测绘截图 {
                     reader.Close();
                     return false;
                 }
-                else reader.BaseStream.Position += reader.ReadInt32();
+                else reader.BaseStream.Position = reader.ReadInt32() + reader.BaseStream.Position;
             }
             reader.Close(); return false;
         }
@@ -198,7 +198,7 @@ namespace 测绘截图 {
                     reader.Close();
                     return null;
                 }
-                else reader.BaseStream.Position += reader.ReadInt32();
+                else reader.BaseStream.Position = reader.ReadInt32() + reader.BaseStream.Position;
             }
             reader.Close(); return null;
         }
@@ -229,7 +229,7 @@ namespace 测绘截图 {
                     reader.Close();
                     return null;
                 }
-                else reader.BaseStream.Position += reader.ReadInt32();
+                else reader.BaseStream.Position = reader.ReadInt32() + reader.BaseStream.Position;
             }
             reader.Close(); return null;
         }
