@@ -41,9 +41,11 @@ namespace 测绘截图
         int barrierid;
 
         /// <summary>
-        /// Pinned handles of the arrays handed to the native Mantel library, one per array.
+        /// Pinned handles of the arrays handed to the native Mantel library, one per array, and
+        /// the run (its threads) they were pinned for.
         /// </summary>
-        static Dictionary<Array, GCHandle> pinned = new Dictionary<Array, GCHandle>();
+        Dictionary<Array, GCHandle> pinned = new Dictionary<Array, GCHandle>();
+        Thread[] pinnedfor;
 
         public Form1()
         {
@@ -56,8 +58,7 @@ namespace 测绘截图
             comboBox15.SelectedIndex = 1;
             ListBinFiles();
             RestoreSettings(this, saved);
-            ListDevices();
-            LoadLibraryMantel(false);
+            LoadLibraryMantel(true);
         }
 
         /// <summary>
@@ -232,12 +233,19 @@ namespace 测绘截图
 
         /// <summary>
         /// Address of the first element of an array handed to the native library. The array is
-        /// pinned once, so the collector cannot move it while native code reads it.
+        /// pinned once, so the collector cannot move it while native code reads it; the arrays of
+        /// the previous run are let go when a new run asks.
         /// </summary>
         IntPtr At(Array a)
         {
             lock (pinned)
             {
+                if (pinnedfor != threads)
+                {
+                    foreach (GCHandle h in pinned.Values) h.Free();
+                    pinned.Clear();
+                    pinnedfor = threads;
+                }
                 if (!pinned.ContainsKey(a)) pinned[a] = GCHandle.Alloc(a, GCHandleType.Pinned);
                 return pinned[a].AddrOfPinnedObject();
             }

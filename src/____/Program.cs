@@ -10,7 +10,7 @@ namespace 测绘截图
         /// after failed native calls) makes the window run the batch list again once loaded.
         /// </summary>
         [STAThread]
-        static void Main(string[] args)
+        static void Main()
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

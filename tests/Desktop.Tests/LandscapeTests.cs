@@ -219,11 +219,12 @@ namespace Desktop.Tests
         static void Merge(FormHarness h, params string[] files)
         {
             OpenFileDialog d = h.Get<OpenFileDialog>("openFileDialog1");
+            d.InitialDirectory = h.Dir;
             BindingFlags fl = BindingFlags.Instance | BindingFlags.NonPublic;
             h.OnModal = f =>
             {
                 if (f.GetType().Name != "DialogForm") return;
-                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", fl).GetValue(d)).Text = "\"" + h.Dir + string.Join("\" \"" + h.Dir, files) + "\"";
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", fl).GetValue(d)).Text = "\"" + string.Join("\" \"", files) + "\"";
                 ((Button)typeof(FileDialog).GetField("openSaveButton", fl).GetValue(d)).PerformClick();
             };
             h.Click("button9");
