@@ -23,6 +23,7 @@ namespace Desktop.Tests
         public readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
         /// <summary>Called with each modal window before it is closed (e.g. to fill a file dialog).</summary>
         public Action<Form> OnModal;
+        readonly HashSet<Form> answered = new HashSet<Form>();
         readonly Dictionary<FileDialog, string[]> chosen = new Dictionary<FileDialog, string[]>();
         readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 20 };
         readonly string olddir = Directory.GetCurrentDirectory();
@@ -43,29 +44,47 @@ namespace Desktop.Tests
             Call("ListBinFiles");
         }
 
+        /// <summary>
+        /// Records each modal window once and answers it after this tick, so that a window the
+        /// answer opens in turn is met by a later tick.
+        /// </summary>
         void CloseModals(object sender, EventArgs e)
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (f == Form || !f.Visible) continue;
+                if (f == Form || !f.Visible || !answered.Add(f)) continue;
+                f.VisibleChanged += Forget;
                 if (f.GetType().Name == "MessageBoxForm")
                 {
-                    string text = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                        .Where(x => x.FieldType == typeof(string)).Select(x => (string)x.GetValue(f)).FirstOrDefault(x => !string.IsNullOrEmpty(x) && x != f.Text);
+                    string text = f.GetType().GetFields(Hidden).Where(x => x.FieldType == typeof(string))
+                        .Select(x => (string)x.GetValue(f)).FirstOrDefault(x => !string.IsNullOrEmpty(x) && x != f.Text);
                     Messages.Add(f.Text + ": " + text);
                 }
                 else Messages.Add(f.GetType().Name);
-                OnModal?.Invoke(f);
-                FileDialog d = chosen.Keys.FirstOrDefault(x => typeof(CommonDialog).GetField("form", Hidden).GetValue(x) == f);
-                if (d != null)
-                {
-                    // Types the names into the dialog's file name box and presses its Open button.
-                    ((Control)typeof(FileDialog).GetField("fileNameComboBox", Hidden).GetValue(d)).Text = string.Join(" ", chosen[d].Select(x => "\"" + x + "\""));
-                    chosen.Remove(d);
-                    ((Button)typeof(FileDialog).GetField("openSaveButton", Hidden).GetValue(d)).PerformClick();
-                }
-                else f.DialogResult = Answers.Count > 0 ? Answers.Dequeue() : DialogResult.OK;
+                f.BeginInvoke(new MethodInvoker(() => Answer(f)));
             }
+        }
+
+        void Forget(object sender, EventArgs e)
+        {
+            Form f = (Form)sender;
+            if (f.Visible) return;
+            answered.Remove(f);
+            f.VisibleChanged -= Forget;
+        }
+
+        void Answer(Form f)
+        {
+            OnModal?.Invoke(f);
+            FileDialog d = chosen.Keys.FirstOrDefault(x => typeof(CommonDialog).GetField("form", Hidden).GetValue(x) == f);
+            if (d != null)
+            {
+                // Types the names into the dialog's file name box and presses its Open button.
+                ((Control)typeof(FileDialog).GetField("fileNameComboBox", Hidden).GetValue(d)).Text = string.Join(" ", chosen[d].Select(x => "\"" + x + "\""));
+                chosen.Remove(d);
+                ((Button)typeof(FileDialog).GetField("openSaveButton", Hidden).GetValue(d)).PerformClick();
+            }
+            else if (f.Visible) f.DialogResult = Answers.Count > 0 ? Answers.Dequeue() : DialogResult.OK;
         }
 
         const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -116,9 +135,10 @@ namespace Desktop.Tests
             Pump();
         }
 
-        /// <summary>The next time the file dialog (a Form1 field) opens, it answers OK with these files.</summary>
+        /// <summary>The next time the file dialog (a Form1 field) opens, it answers OK with these files of Dir.</summary>
         public void ChooseFiles(string dialog, params string[] files)
         {
+            Get<FileDialog>(dialog).InitialDirectory = Dir;
             chosen[Get<FileDialog>(dialog)] = files;
         }
 

@@ -198,6 +198,21 @@ namespace Desktop.Tests
         }
 
         [Fact]
+        public void BatchLandscapeLineRunsTheLandscapeRange()
+        {
+            // The landscape tab filled as the landscape tests fill it (two weight combinations).
+            MethodInfo setup = typeof(LandscapeTests).GetMethod("Setup", BindingFlags.NonPublic | BindingFlags.Static);
+            using (FormHarness h = (FormHarness)setup.Invoke(null, new object[] { "[0,2]", 0, 1, 100, null }))
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shutdown.exe"), h.Dir + "shutdown.exe");
+                h.Type("textBox10", "landscape\r\nshutdown");
+                h.Click("button20");
+                Assert.True(h.WaitFor(() => File.Exists(h.Dir + "shutdown.log")));
+                Assert.Equal(new[] { "Y", "Y" }, h.Get<ListView>("listViewDouble1").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+            }
+        }
+
+        [Fact]
         public void FdrAndBonferroniReadTheResultsFile()
         {
             using (FormHarness h = Window())

@@ -72,12 +72,12 @@ namespace Desktop.Tests
             {
                 File.WriteAllText(h.Dir + "r2.txt", "2\tb\r\n3\tlater\r\n", Encoding.UTF8);
                 File.WriteAllText(h.Dir + "r1.txt", "1\ta\r\n3\tfirst\r\n");
-                h.ChooseFiles("openFileDialog2", h.Dir + "r2.txt", h.Dir + "r1.txt");
+                h.ChooseFiles("openFileDialog2", "r2.txt", "r1.txt");
                 h.Click("button14");
                 Assert.Equal("Done: Merged file saved in 'merged.txt'", h.Messages.Last());
                 Assert.Equal("1\ta\r\n3\tfirst\r\n2\tb\r\n".Replace("\r\n", System.Environment.NewLine), File.ReadAllText(h.Dir + "merged.txt"));
 
-                h.ChooseFiles("openFileDialog2", h.Dir + "r1.txt");
+                h.ChooseFiles("openFileDialog2", "r1.txt");
                 h.Click("button14");
                 Assert.Equal("Error: At least two files should be select.", h.Messages.Last());
             }
