@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -215,18 +214,10 @@ namespace Desktop.Tests
             }
         }
 
-        /// <summary>Clicks button9 and picks the files in its dialog: names typed, then Open.</summary>
+        /// <summary>Clicks button9 and picks the files in its dialog.</summary>
         static void Merge(FormHarness h, params string[] files)
         {
-            OpenFileDialog d = h.Get<OpenFileDialog>("openFileDialog1");
-            d.InitialDirectory = h.Dir;
-            BindingFlags fl = BindingFlags.Instance | BindingFlags.NonPublic;
-            h.OnModal = f =>
-            {
-                if (f.GetType().Name != "DialogForm") return;
-                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", fl).GetValue(d)).Text = "\"" + string.Join("\" \"", files) + "\"";
-                ((Button)typeof(FileDialog).GetField("openSaveButton", fl).GetValue(d)).PerformClick();
-            };
+            h.ChooseFiles("openFileDialog1", files);
             h.Click("button9");
         }
 
