@@ -432,7 +432,8 @@ namespace 测绘截图
 
         void ShowLandscapeList()
         {
-            // The selection is remembered by index and restored after the list is rebuilt.
+            // The selection is remembered by index and restored after the list is rebuilt, when
+            // the list still has that row.
             int pos = -1;
             if(listViewDouble1.SelectedItems.Count > 0)
             {
@@ -462,7 +463,7 @@ namespace 测绘截图
                 br.BaseStream.Position += bytelen;
             }
             br.Close();
-            if (pos != -1)
+            if (pos != -1 && pos < listViewDouble1.Items.Count)
             {
                 listViewDouble1.Items[pos].Selected = true;
             }

@@ -43,6 +43,8 @@ namespace 测绘截图
             }
             foreach (string s in temp)
             {
+                // A blank block (a line break after the last ");") is no layer.
+                if (s.Trim() == "") continue;
                 barrier tbarrier = new barrier();
                 string[] bs = s.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 // The first line of a block names the function type. Its last character is dropped

@@ -48,9 +48,10 @@ namespace 测绘截图 {
         {
             // Blank lines are dropped. Empty cells are dropped too, so a row with an empty cell
             // comes out short and is returned as the mismatching line. A result of "" means every
-            // row matched the width of the first row.
+            // row matched the width of the first row. Empty text gives a table of no rows, one
+            // column wide so that the callers' rows % columns stays defined.
             string[] _a = a.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            int width = _a[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
+            int width = _a.Length == 0 ? 1 : _a[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
             int height = _a.Length;
             re = new string[height, width];
             for (int i = 0; i < height; i++) 

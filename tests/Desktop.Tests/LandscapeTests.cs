@@ -155,6 +155,35 @@ namespace Desktop.Tests
         }
 
         [Fact]
+        public void LineBreakAfterTheLastLayerIsNoLayer()
+        {
+            using (FormHarness h = Setup())
+            {
+                h.Type("textBox5", h.Get<TextBox>("textBox5").Text + "\r\n");
+                Run(h, "button4");
+                Assert.Empty(h.Messages);
+                Assert.Equal(2, h.Get<ListView>("listViewDouble1").Items.Count);
+                Assert.Equal(6, Slot(h, 0), 4);
+                Assert.Equal(18, Slot(h, 1), 4);
+            }
+        }
+
+        [Fact]
+        public void ShorterRecompileAfterSelectingAHigherRowComputesItsMatrices()
+        {
+            using (FormHarness h = Setup("[3,0,2,1]"))
+            {
+                Run(h, "button4");
+                Select(h, 3);
+                h.Type("textBox5", h.Get<TextBox>("textBox5").Text.Replace("[3,0,2,1]", "[0,2]"));
+                Run(h, "button4");
+                Assert.Equal(2, h.Get<ListView>("listViewDouble1").Items.Count);
+                Assert.Equal(6, Slot(h, 0), 4);
+                Assert.Equal(18, Slot(h, 1), 4);
+            }
+        }
+
+        [Fact]
         public void RunRangeAndPreviewReuseLBin()
         {
             using (FormHarness h = Setup(from: 2, to: 2))

@@ -46,6 +46,7 @@ namespace Desktop.Tests
         [Theory]
         [InlineData("a\t0\t0\r\nb\t1\r\n", "Error: Number of elements of each line of the matrix do not match!\r\nAt line: 'b\t1'")]
         [InlineData("a\t0\t0\r\n", "Error: There should be at least two populations or individuals. ")]
+        [InlineData("", "Error: There should be at least two populations or individuals. ")]
         [InlineData("a\t0\t0\r\nb\t1\t1\r\na\t2\t2\r\n", "Error: Repeat pop/ind name found: a")]
         public void GeographicInputErrorsAreRefused(string sites, string message)
         {
