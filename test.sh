@@ -3,7 +3,6 @@
 # example host) and runs every test. Exits non-zero when a build or a test fails.
 set -euo pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
 
 # --- native pieces (issues 3, 4) ---
 # issue 4: the Mantel library, the kernel32 and graphics-device stand-ins, the shutdown.exe stand-in,

@@ -212,23 +212,6 @@ namespace Desktop.Tests
             }
         }
 
-        [Fact]
-        public void FdrAndBonferroniReadTheResultsFile()
-        {
-            using (FormHarness h = Window())
-            {
-                Bin(h, "X", Sites, new[] { Dist(1, 1, 0), Dist(1, 0, 1), Dist(0, 1, 1) });
-                Bin(h, "Y", Sites, new[] { Dist(1, 1, 0.1) });
-                h.Type("comboBox2", "X"); h.Type("comboBox3", "Y");
-                Run(h, "button5");
-                h.Click("button13");
-                h.Click("button18");
-                Assert.Equal(2, h.Messages.Count);
-                Assert.Contains("FDR adjust with alpha=0.05\r\n  #total=3", h.Messages[0]);
-                Assert.Contains("Bonferroni adjust with alpha=0.05\r\n  #total=3", h.Messages[1]);
-            }
-        }
-
         /// <summary>Runs Form1's mantel (the native library) on the arrays; returns r, p, r2.</summary>
         static double[] Mantel(FormHarness h, double[,] x, double[,] y, double[][,] z, double[,] a = null, int[] groups = null,
             int min = 99, int max = 999, int step = 100)

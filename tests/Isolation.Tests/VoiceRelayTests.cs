@@ -16,7 +16,7 @@ namespace Isolation.Tests
         private const string ShareMsg = "talvotor.isolation.voiceshare";
         private readonly List<string> _log = new List<string>();
 
-        public void LogEvent(object sender, LogEventArgs e) => _log.Add(e.Data.ToString());
+        void ILogListener.LogEvent(object sender, LogEventArgs e) => _log.Add(e.Data.ToString());
 
         private static void Answer(NetworkManager from)
         {

@@ -27,10 +27,9 @@ namespace BepInEx.Configuration
     {
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description ?? ""; AcceptableValues = acceptableValues; Tags = tags ?? new object[0];
+            Description = description ?? ""; AcceptableValues = acceptableValues;
         }
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
     }
@@ -183,7 +182,6 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public event EventHandler ConfigReloaded;
 
         public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
@@ -197,14 +195,6 @@ namespace BepInEx.Configuration
         public int Count { get { lock (_ioLock) return Entries.Count; } }
         public ConfigEntryBase this[ConfigDefinition key] { get { lock (_ioLock) return Entries[key]; } }
         public bool ContainsKey(ConfigDefinition key) { lock (_ioLock) return Entries.ContainsKey(key); }
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
-        {
-            lock (_ioLock)
-            {
-                entry = Entries.TryGetValue(new ConfigDefinition(section, key), out ConfigEntryBase b) ? b as ConfigEntry<T> : null;
-                return entry != null;
-            }
-        }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
             => Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
@@ -249,7 +239,6 @@ namespace BepInEx.Configuration
                     else OrphanedEntries[def] = value;
                 }
             }
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Writes every entry and orphaned line, sections in name order.</summary>

@@ -29,10 +29,8 @@ namespace BepInEx.Logging
             var e = new LogEventArgs(data, level, this);
             foreach (ILogListener l in Logger.Listeners.ToArray()) l.LogEvent(this, e);
         }
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
@@ -40,12 +38,6 @@ namespace BepInEx.Logging
     public static class Logger
     {
         public static List<ILogListener> Listeners { get; } = new List<ILogListener>();
-        public static List<ILogSource> Sources { get; } = new List<ILogSource>();
-        public static ManualLogSource CreateLogSource(string sourceName)
-        {
-            var s = new ManualLogSource(sourceName);
-            Sources.Add(s);
-            return s;
-        }
+        public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
     }
 }

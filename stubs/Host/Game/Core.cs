@@ -100,8 +100,6 @@ public partial class SoundManager : NetworkBehaviour
     public AudioSource ambienceAudio;
     public AudioClip[] insideAmbience = new AudioClip[0];
     public AudioClip[] outsideAmbience = new AudioClip[0];
-    /// <summary>How many ambient sounds have played.</summary>
-    public int ambientSoundsPlayed;
     private void Awake() { Instance = this; }
 
     /// <summary>Plays one ambient clip for where the local player is (inside or outside the facility).</summary>
@@ -110,7 +108,6 @@ public partial class SoundManager : NetworkBehaviour
     {
         PlayerControllerB local = StartOfRound.Instance != null ? StartOfRound.Instance.localPlayerController : null;
         AudioClip[] clips = local != null && local.isInsideFactory ? insideAmbience : outsideAmbience;
-        ambientSoundsPlayed++;
         if (ambienceAudio != null && clips.Length > 0) ambienceAudio.PlayOneShot(clips[Random.Range(0, clips.Length)]);
     }
 }

@@ -11,9 +11,7 @@ namespace UnityEngine
         private static double _time;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static float realtimeSinceStartup { get; private set; }
-        public static int frameCount { get; private set; }
         /// <summary>The host's clock: one frame of dt seconds.</summary>
         public static void Advance(float dt)
         {
@@ -21,7 +19,6 @@ namespace UnityEngine
             _time += dt;
             time = (float)_time;
             realtimeSinceStartup += dt;
-            frameCount++;
         }
     }
 
@@ -32,17 +29,12 @@ namespace UnityEngine
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] names) { int m = 0; foreach (string n in names) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
-        public static int NameToLayer(string name) => Array.IndexOf(Layers, name);
-        /// <summary>The layer names the host's scene uses, by index.</summary>
-        public static string[] Layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Room", "Colliders", "", "", "", "", "", "" };
     }
 
     public partial struct Ray
     {
         public Vector3 origin, direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) => origin + direction * d;
     }
 
     public partial struct RaycastHit
@@ -97,7 +89,6 @@ namespace UnityEngine
     public static partial class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         /// <summary>The nearest collider the segment a→b meets, on a layer in the mask.</summary>
         private static bool Cast(Vector3 a, Vector3 b, int mask, QueryTriggerInteraction q, out RaycastHit hit)
@@ -170,7 +161,6 @@ namespace UnityEngine
 
     public partial class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
         public static Camera main { get; set; }
     }
 }

@@ -25,7 +25,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
 
         private static bool IsNull(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b)
@@ -305,8 +304,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
-        public int childCount => _children.Count;
-        public Transform GetChild(int i) => _children[i];
         internal Transform[] Children() => _children.ToArray();
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -360,15 +357,11 @@ namespace UnityEngine
             get => _parent != null ? _parent.rotation * localRotation : localRotation;
             set => localRotation = _parent != null ? Quaternion.Inverse(_parent.rotation) * value : value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => _parent != null ? Vector3.Scale(_parent.lossyScale, localScale) : localScale;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void LookAt(Vector3 target) { Vector3 d = target - position; if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d); }
     }
 
     /// <summary>

@@ -172,17 +172,7 @@ namespace UnityEngine
         public GUIStyle box = new GUIStyle { fontSize = 13 };
     }
 
-    public sealed class GUILayoutOption
-    {
-        internal readonly string Kind;
-        internal readonly object Value;
-
-        internal GUILayoutOption(string kind, object value)
-        {
-            Kind = kind;
-            Value = value;
-        }
-    }
+    public sealed class GUILayoutOption { }
 
     public static partial class GUI
     {
@@ -269,7 +259,7 @@ namespace UnityEngine
 
         public static GUILayoutOption ExpandHeight(bool expand)
         {
-            return new GUILayoutOption("ExpandHeight", expand);
+            return new GUILayoutOption();
         }
     }
 }
