@@ -119,6 +119,7 @@ namespace 测绘截图
             {
                 barrier mat = new barrier();
                 mat.name = arry[i, 0];
+                if (barriers.ContainsKey(mat.name)) { MessageBox.Show("Repeat distance name found: " + mat.name, "Error"); tabControl1.Enabled = true; return; }
                 barriers[mat.name] = mat;
             }
             covered = new List<uint>();
@@ -177,7 +178,9 @@ namespace 测绘截图
                 barriers[spl[0]].weights = new List<double>();
                 for (int i = 1; i < spl.Length; i++)
                 {
-                    barriers[spl[0]].weights.Add(double.Parse(spl[i]));
+                    double wi;
+                    if (!double.TryParse(spl[i], out wi)) { MessageBox.Show("Weight '" + spl[i] + "' of " + spl[0] + " is not a number.", "Error"); tabControl1.Enabled = true; return; }
+                    barriers[spl[0]].weights.Add(wi);
                 }
                 foreach (double x in barriers[spl[0]].weights)
                 {
@@ -228,7 +231,7 @@ namespace 测绘截图
             }
             // The file header gets the sorted population names, the combination labels and the
             // matrix names.
-            CreateMatrixFile(inds.ToArray(), combs.ToArray(), "B.bin", cn);
+            if (!CreateMatrixFile(inds.ToArray(), combs.ToArray(), "B.bin", cn)) { tabControl1.Enabled = true; return; }
             int len = cols - 1;
             for (int i = 0, r = lines / cols; i < r; i++)
             {
@@ -242,7 +245,7 @@ namespace 测绘截图
                         int a2 = rev[arry[m - 1, k + 1]];
                         // Cells must be integers. A cell is stored at the sorted indices of its
                         // row name and its column-header name.
-                        dat[a1, a2] = int.Parse(arry[m + j, k + 1]);
+                        if (!int.TryParse(arry[m + j, k + 1], out dat[a1, a2])) { MessageBox.Show("Matrix " + (i + 1) + " is not valid, '" + arry[m + j, k + 1] + "' is not an integer.\r\n", "Error"); tabControl1.Enabled = true; return; }
                     }
                 }
                 for (int j = 0; j < len; j++)
@@ -400,9 +403,10 @@ namespace 测绘截图
             }
             for (int i = 0; i < p.Count; i++)
             {
-                // Maps each display position to its stored index. Every name in p must appear
-                // among the stored population names.
+                // Maps each display position to its stored index. A name in p that is not among
+                // the stored population names is reported and nothing is shown.
                 reo[i] = srcpop.IndexOf(p[i]);
+                if (reo[i] == -1) { sw.Close(); MessageBox.Show("Population '" + p[i] + "' is not in '" + fn + "'.", "Error"); return; }
             }
             for (int i = 0; i < size; i++)
             {

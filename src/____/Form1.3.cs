@@ -35,7 +35,7 @@ namespace 测绘截图
             int IX = -1;
             int IY = -1;
             string[] temp = textBox5.Text.Replace("\t", "").Split(new string[] { ");" }, StringSplitOptions.RemoveEmptyEntries);
-            if (temp.Length <= 1)
+            if (Array.FindAll(temp, b => b.Trim() != "").Length == 0)
             {
                 MessageBox.Show("At least one landscape layer should be included. ", "Error");
                 tabControl1.Enabled = true;
@@ -82,9 +82,9 @@ namespace 测绘截图
                     tbarrier.pars[pars[0].ToLower()] = pars[1].ToLower();
                 }
                 if (!File.Exists(tbarrier.pars["file"])) { MessageBox.Show(string.Format("File '{0}' not found.", tbarrier.pars["file"]), "Error"); tabControl1.Enabled = true; return;}
-                // The layer name is the path up to ".tif". It is used later for sorting and for
-                // the duplicate check.
-                tbarrier.name = tbarrier.pars["file"].Substring(0, tbarrier.pars["file"].IndexOf(".tif"));
+                // The layer name is the path up to ".tif", or the whole path when it has none. It
+                // is used later for sorting and for the duplicate check.
+                tbarrier.name = tbarrier.pars["file"].IndexOf(".tif") < 0 ? tbarrier.pars["file"] : tbarrier.pars["file"].Substring(0, tbarrier.pars["file"].IndexOf(".tif"));
                 tbarrier.mat2 = ReadTiff(tbarrier.pars["file"]);
                 if (tbarrier.mat2 == null) { tabControl1.Enabled = true; return; }
                 // The first layer fixes the grid size and every later layer must match it.
@@ -282,7 +282,9 @@ namespace 测绘截图
             {
                 // Each row is name, x, y, and names must be unique.
                 if (posx.ContainsKey(table[i, 0])) { MessageBox.Show("Repeat sampling name found in the coordinate textbox.", "Error"); tabControl1.Enabled = true; return; }
-                posx[table[i, 0]] = new pos(table[i, 0], double.Parse(table[i, 1]), double.Parse(table[i, 2]));
+                double x, y;
+                if (table.GetLength(1) < 3 || !double.TryParse(table[i, 1], out x) || !double.TryParse(table[i, 2], out y)) { MessageBox.Show("Line '" + table[i, 0] + "' should hold a name, x and y.", "Error"); tabControl1.Enabled = true; return; }
+                posx[table[i, 0]] = new pos(table[i, 0], x, y);
             }
             // numericUpDown2 is the top edge and numericUpDown3 the bottom edge, with 5 and 4 the
             // left and right edges. The bounds are inclusive.
@@ -330,7 +332,7 @@ namespace 测绘截图
             // rebuilds it.
             if (!File.Exists("L.bin") || ((Button)sender).Text == "Compile")
             {
-                CreateMatrixFile(posi, parss, "L.bin", barriern);
+                if (!CreateMatrixFile(posi, parss, "L.bin", barriern)) { tabControl1.Enabled = true; return; }
                 ShowLandscapeList();
             }
             // References are dropped before GC.Collect so these objects can be reclaimed before

@@ -209,8 +209,9 @@ namespace 测绘截图
             {
 
                // oo maps each output position to the stored index of that label. A label missing
-               // from the file yields -1, and the value lookup below then throws.
+               // from the file is reported and the export stops.
                oo[j] = pq.IndexOf(row[j]);
+               if (oo[j] == -1) { sr.Close(); csv.Close(); MessageBox.Show("Population '" + row[j] + "' is not in '" + binfile + "'.", "Error"); return; }
 
             }
 
@@ -278,9 +279,9 @@ namespace 测绘截图
 
       {
 
-         // Value is only ever set below Maximum here, because a value outside the range makes the
-         // progress bar throw.
-         if (progress >= 0 && progress < toolStripProgressBar1.Maximum)
+         // Value is only ever set within 0…Maximum here, because a value outside the range makes
+         // the progress bar throw. Reaching Maximum ends the run below.
+         if (progress >= 0 && progress <= toolStripProgressBar1.Maximum)
 
          {
 
@@ -377,7 +378,8 @@ namespace 测绘截图
 
             ListBinFiles();
 
-            donelist = true;
+            // Only a run whose threads have all stopped is done; the batch list waits for it.
+            donelist = finished;
 
          }
 
@@ -872,7 +874,7 @@ namespace 测绘截图
          int num = matrixX.Length * matrixY.Length * matrixZe.Length * matrixZp.Length * matrixZg.Length * matrixXe.Length * matrixXp.Length * matrixXg.Length * matrixYe.Length * matrixYp.Length * matrixYg.Length * matrixC.Length;
 
          calced = new bool[num];
-         if (((Button)sender).Text == "Test" && !BatchDelete(outfile)) return;
+         if (((Button)sender).Text == "Test" && !BatchDelete(outfile)) { tabControl1.Enabled = true; return; }
          // Each line already in the output starts with its 1-based entry number, which marks that
          // entry as done. A number beyond the expected count means the inputs changed, so all
          // marks are dropped.
@@ -883,7 +885,9 @@ namespace 测绘截图
             {
                string s = r.ReadLine();
                string[] g = s.Split(new char[] { '\t' }, StringSplitOptions.None);
-               int i = int.Parse(g[0]);
+               int i;
+               // A blank or broken line (such as one cut short) marks nothing.
+               if (!int.TryParse(g[0], out i)) continue;
                if (i > calced.Length)
                {
                   MessageBox.Show("Number of entrys that already calculated exceed expected! The input matrices have been changed. The continue function is now disabled. ", "Warning");

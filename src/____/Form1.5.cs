@@ -169,8 +169,8 @@ namespace 测绘截图
 															if (calced[n])
 															{
 																n++;
-																startprogress++;
-																progress++;
+																Interlocked.Increment(ref startprogress);
+																Interlocked.Increment(ref progress);
 																continue;
 															}
 
@@ -498,9 +498,9 @@ namespace 测绘截图
 															// Several threads append to the same file, so a
 															// write can fail while another thread holds it. Each
 															// failure waits 10 ms and tries again, up to ten
-															// times. If all ten fail, this row is missing from
-															// the file but is still in the list and still
-															// counted in progress.
+															// times. If all ten fail, the user is told and this
+															// thread stops with the row in the list only, not
+															// counted, so "Continue" runs it again.
 															for (int w = 0; w < 10; w++)
 															{
 																try
@@ -509,14 +509,16 @@ namespace 测绘截图
 																}
 																catch
 																{
+																	if (w == 9) { MessageBoxa1("Results could not be written to '" + resultfile + "'."); return; }
 																	Thread.Sleep(10);
 																	continue;
 																}
 																break;
 															}
-															// Counted only for combinations this thread ran,
-															// whether or not the file write succeeded.
-															progress++;
+															// Counted only for combinations this thread ran and
+															// wrote. Threads count at once, so the increment is
+															// atomic.
+															Interlocked.Increment(ref progress);
 
 														}
 

@@ -273,6 +273,12 @@ namespace 测绘截图
                 string line = sr_in.ReadLine();
                 N++;
             }
+            if (N == 0)
+            {
+                sr_in.Close();
+                MessageBox.Show("Mantel tests results file '" + infile + "' is empty.", "Error");
+                return;
+            }
             sr_in.BaseStream.Position = 0;
 
             string[] facs = GetMatrixFactorName(testname);
@@ -398,8 +404,8 @@ namespace 测绘截图
                 else if (P[a] > 0.95)
                     neglist.Add(new PR(ID[a], R[a], ra - P[a], R2[a]));
             }
-            // maxR and maxR2 start from the first record; they are only replaced by a significant
-            // positive-tail entry with a strictly larger value.
+            // maxR and maxR2 start from the first record; the first significant positive-tail
+            // entry replaces them, and later ones only with a strictly larger value.
             maxR = new PR(ID[0], R[0], P[0], R2[0]);
             maxR2 = new PR(ID[0], R[0], P[0], R2[0]);
             poslist.Sort(Compare);
@@ -443,12 +449,12 @@ namespace 测绘截图
                     poslist[a].adjust((double)i1 / c1[a]);
                     if (poslist[a].P < alpha)
                     {
-                        if (poslist[a].R2 > maxR2.R2)
+                        if (!bb2 || poslist[a].R2 > maxR2.R2)
                         {
                             maxR2 = poslist[a];
                             bb2 = true;
                         }
-                        if (poslist[a].R > maxR.R)
+                        if (!bb1 || poslist[a].R > maxR.R)
                         {
                             maxR = poslist[a];
                             bb1 = true;
@@ -456,8 +462,8 @@ namespace 测绘截图
                         nsigpos++;
                     }
                 }
-                // null tells the caller that no significant entry beat the starting record; the
-                // summary then prints an empty line.
+                // null tells the caller that no entry is significant; the summary then prints an
+                // empty line.
                 if (!bb1) maxR = null;
                 if (!bb2) maxR2 = null;
                 for (int a = 0; a < neglist.Count; a++)
@@ -497,12 +503,12 @@ namespace 测绘截图
             bool b1 = false, b2 = false;
             for (int a = 0; a < poslist.Count; a++)
             {
-                if (poslist[a].R2 > maxR2.R2)
+                if (!b2 || poslist[a].R2 > maxR2.R2)
                 {
                     maxR2 = poslist[a];
                     b2 = true;
                 }
-                if (poslist[a].R > maxR.R)
+                if (!b1 || poslist[a].R > maxR.R)
                 {
                     maxR = poslist[a];
                     b1 = true;
@@ -703,7 +709,7 @@ namespace 测绘截图
             }
 
             string newfilename = textBox9.Text + ".bin";
-            CreateMatrixFile(inds.ToArray(), id, newfilename, null);
+            if (!CreateMatrixFile(inds.ToArray(), id, newfilename, null)) { tabControl1.Enabled = true; return; }
 
             int mm = l - 1;
             int num1 = m / l;
@@ -718,11 +724,16 @@ namespace 测绘截图
                     for (int k = 0; k < mm; k++)
                     {
                         int d2 = dic[mat[newi - 1, k + 1]];
-                        k1[d1, d2] = double.Parse(mat[newi + j, k + 1]);
+                        if (!double.TryParse(mat[newi + j, k + 1], out k1[d1, d2]))
+                        {
+                            MessageBox.Show("Matrix " + (i + 1) + " is not valid, '" + mat[newi + j, k + 1] + "' is not a number.\r\n", "Error");
+                            tabControl1.Enabled = true;
+                            return;
+                        }
                     }
                 }
-                // A nonzero diagonal rejects the import at that matrix; matrices written before it
-                // stay in the file.
+                // A cell that is not a number (above) or a nonzero diagonal rejects the import at
+                // that matrix; matrices written before it stay in the file.
                 for (int k = 0; k < mm; k++)
                     if (k1[k, k] != 0)
                     {

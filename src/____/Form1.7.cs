@@ -177,6 +177,12 @@ namespace 测绘截图
                     sr.ReadLine();
                     lines++;
                 }
+                if (lines == 0)
+                {
+                    sr.Close();
+                    MessageBox.Show("Mantel tests results file '" + fileName + "' is empty.", "Error");
+                    return;
+                }
                 sr.BaseStream.Position = 0L;
                 string[] sua = GetMatrixFactorName(mantelmatrix);
                 double[] ws = new double[sua.Length];

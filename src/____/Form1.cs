@@ -46,11 +46,12 @@ namespace 测绘截图 {
         }
         string readtable(string a, out string[,] re)
         {
-            // Blank lines are dropped. Empty cells are dropped too, so a row with an empty cell
-            // comes out short and is returned as the mismatching line. A result of "" means every
-            // row matched the width of the first row. Empty text gives a table of no rows, one
-            // column wide so that the callers' rows % columns stays defined.
-            string[] _a = a.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            // Blank lines, and lines of only spaces or tabs, are dropped. Empty cells are dropped
+            // too, so a row with an empty cell comes out short and is returned as the mismatching
+            // line. A result of "" means every row matched the width of the first row. Empty or
+            // blank text gives a table of no rows, one column wide so that the callers' rows %
+            // columns stays defined.
+            string[] _a = Array.FindAll(a.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), l => l.Trim() != "");
             int width = _a.Length == 0 ? 1 : _a[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
             int height = _a.Length;
             re = new string[height, width];
@@ -85,38 +86,44 @@ namespace 测绘截图 {
         /// <summary>
         /// 写入矩阵文件
         /// </summary>
-        void CreateMatrixFile(string[] names, string[] vars, string output, string[] factornames = null)
+        bool CreateMatrixFile(string[] names, string[] vars, string output, string[] factornames = null)
         {
-            while (true) {
-                // Any exception, such as the output being held open elsewhere, makes the loop
-                // retry at once with no limit.
+            for (int tries = 1; ; tries++) {
+                // An exception, such as the output being held open elsewhere, closes the writer
+                // and makes the loop retry after 10 ms. The tenth failure is shown and false is
+                // returned, so the caller stops.
                 try {
                     // File layout: int slot count, int name count, int offset where the matrix
                     // slots start, then one UTF-8 line per name, per var and per factor name. Each
                     // slot is one flag byte plus name count squared doubles, so 10 names give
                     // 801-byte slots.
-                    BinaryWriter bw = new BinaryWriter(new FileStream(output, FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
-                    int varcount = vars.Length, namecount = names.Length;
-                    bw.Write(varcount); 
-                    bw.Write(namecount); //长名数
-                    bw.Write(namecount); //短名数
-                    foreach (string s in names) bw.Write(string2utf8(s));
-                    foreach (string s in vars) bw.Write(string2utf8(s));
-                    if (factornames != null) foreach (string s in factornames) bw.Write(string2utf8(s));
-                    // The third int was only a placeholder. Once all the text is written, the
-                    // stream length is the offset of the first slot, and that value replaces the
-                    // placeholder.
-                    bw.BaseStream.Position = 8;
-                    int metaend = (int)bw.BaseStream.Length;
-                    bw.Write(metaend);
-                    bw.BaseStream.Position = bw.BaseStream.Length;
-                    // The extra byte is the slot's written flag. It stays zero, and IsMatrixWrited
-                    // reports false, until WriteMatrixFile fills the slot.
-                    byte[] m = new byte[namecount * namecount * 8 + 1];
-                    for (int i = 0; i < varcount; i++) bw.Write(m);
-                    bw.Close();
-                    break;
-                } catch {}
+                    using (BinaryWriter bw = new BinaryWriter(new FileStream(output, FileMode.Create, FileAccess.Write, FileShare.ReadWrite)))
+                    {
+                        int varcount = vars.Length, namecount = names.Length;
+                        bw.Write(varcount); 
+                        bw.Write(namecount); //长名数
+                        bw.Write(namecount); //短名数
+                        foreach (string s in names) bw.Write(string2utf8(s));
+                        foreach (string s in vars) bw.Write(string2utf8(s));
+                        if (factornames != null) foreach (string s in factornames) bw.Write(string2utf8(s));
+                        // The third int was only a placeholder. Once all the text is written, the
+                        // stream length is the offset of the first slot, and that value replaces the
+                        // placeholder.
+                        bw.BaseStream.Position = 8;
+                        int metaend = (int)bw.BaseStream.Length;
+                        bw.Write(metaend);
+                        bw.BaseStream.Position = bw.BaseStream.Length;
+                        // The extra byte is the slot's written flag. It stays zero, and IsMatrixWrited
+                        // reports false, until WriteMatrixFile fills the slot.
+                        byte[] m = new byte[namecount * namecount * 8 + 1];
+                        for (int i = 0; i < varcount; i++) bw.Write(m);
+                        bw.Close();
+                    }
+                    return true;
+                } catch (Exception ex) {
+                    if (tries == 10) { MessageBox.Show("File '" + output + "' could not be written.\r\n" + ex.Message, "Error"); return false; }
+                    System.Threading.Thread.Sleep(10);
+                }
             }
         }
         /// <summary>
@@ -285,6 +292,9 @@ namespace 测绘截图 {
                 }
                 else reader.BaseStream.Position += len;
             }
+            // A file with no terminator yet, such as a fresh one, ends the loop here.
+            reader.Close();
+            writer.Close();
         }
 
         /// <summary>
@@ -471,14 +481,16 @@ namespace 测绘截图 {
                 if (checkBox8.Checked) names2[ia++] = i;
                 if (checkBox7.Checked) names2[ia++] = i + "_trans";
             }
-            CreateMatrixFile(names.ToArray(), names2, "D.bin");
+            if (!CreateMatrixFile(names.ToArray(), names2, "D.bin")) { tabControl1.Enabled = true; return; }
             int N = count, count2 = 0;
             double[,] cc = new double[N, 2];
             double[,] mat1 = new double[N, N];
             double[,] mat2 = new double[N, N];
             int jj = 0;
-            // Each row must be name, x, y. double.Parse uses the current culture.
-            for (int i = 0; i < N; i++) { int ii = pp[s[i + jj, 0]]; cc[ii, 0] = double.Parse(s[i + jj, 1]); cc[ii, 1] = double.Parse(s[i + jj, 2]); }
+            // Each row must be name, x, y; a row that is not (a header, or spaces for tabs) is
+            // reported. Numbers are read in the current culture.
+            for (int i = 0; i < N; i++) { int ii = pp[s[i + jj, 0]];
+                if (len < 3 || !double.TryParse(s[i + jj, 1], out cc[ii, 0]) || !double.TryParse(s[i + jj, 2], out cc[ii, 1])) { MessageBox.Show("Line '" + s[i + jj, 0] + "' should hold a name, x and y.", "Error"); tabControl1.Enabled = true; return; } }
             for (int i = 0; i < N; i++) for (int j = i + 1; j < N; j++) {
                     mat2[j, i] = mat2[i, j] = getdistance(cc[i, 0], cc[i, 1], cc[j, 0], cc[j, 1]);
                     // The transformed matrix is ln(1 + distance). For example, 999 m gives ln
@@ -568,7 +580,7 @@ namespace 测绘截图 {
                 if (checkBox2.Checked) names2[ia++] = i;
                 if (checkBox1.Checked) names2[ia++] = i+"_trans";
             }
-            CreateMatrixFile(listnames.ToArray(), names2, "G.bin");
+            if (!CreateMatrixFile(listnames.ToArray(), names2, "G.bin")) { tabControl1.Enabled = true; return; }
             int N = sl - 1, T = sc / sl, count2 = 0;
             for (int t = 0; t < T; t++) {
                 double[,] mat = new double[N, N];
@@ -577,7 +589,7 @@ namespace 测绘截图 {
                     int ia1 = pp[s[t * sl + 1 + i, 0]];
                     for (int j = 0; j < N; j++) {
                         int ja1 = pp[s[t * sl, j + 1]];
-                        mat[ia1, ja1] = double.Parse(s[t * sl + 1 + i, j + 1]);
+                        if (!double.TryParse(s[t * sl + 1 + i, j + 1], out mat[ia1, ja1])) { MessageBox.Show("Matrix " + (t + 1) + " is not valid, '" + s[t * sl + 1 + i, j + 1] + "' is not a number.\r\n", "Error"); tabControl1.Enabled = true; return; }
                     }
                 }
                 for (int i = 0; i < N; i++) {

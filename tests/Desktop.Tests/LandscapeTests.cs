@@ -155,6 +155,18 @@ namespace Desktop.Tests
         }
 
         [Fact]
+        public void OneLayerIsEnough()
+        {
+            using (FormHarness h = Setup(layers: Layer("Linear", "file=a.tif", "weight=[1]", "resistence=[0:0,10:10]", "xrange=[0,100]")))
+            {
+                Run(h, "button4");
+                Assert.Empty(h.Messages);
+                Assert.Single(h.Get<ListView>("listViewDouble1").Items);
+                Assert.Equal(6, Slot(h, 0), 4);
+            }
+        }
+
+        [Fact]
         public void LineBreakAfterTheLastLayerIsNoLayer()
         {
             using (FormHarness h = Setup())
@@ -297,6 +309,7 @@ namespace Desktop.Tests
         [InlineData("file=b.tif,|weight=[-1,1]", Sites, "Error: Weight should be non-negative.")]
         [InlineData("file=b.tif,|weight=[1]", "p1\t0\t1\r\np2\t5\t1", "Error: Sampling location out of range.")]
         [InlineData("file=b.tif,|weight=[1]", "p1\t0\t1", "Error: There should be at least two populations or individuals. ")]
+        [InlineData("file=b.tif,|weight=[1]", "p1 0 1\r\np2 4 1", "Error: Line 'p1 0 1' should hold a name, x and y.")]
         public void InputErrorsAreRefused(string lines, string sites, string message)
         {
             // "|" breaks the lines of the second layer, a linear one.

@@ -198,6 +198,32 @@ namespace Desktop.Tests
         }
 
         [Fact]
+        public void BatchWaitsUntilEveryThreadHasStopped()
+        {
+            using (FormHarness h = new FormHarness())
+            using (System.Threading.ManualResetEvent go = new System.Threading.ManualResetEvent(false))
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shutdown.exe"), h.Dir + "shutdown.exe");
+                System.Threading.Thread done = new System.Threading.Thread(() => { }), busy = new System.Threading.Thread(() => go.WaitOne());
+                done.Start();
+                done.Join();
+                busy.Start();
+                h.Set("threads", new[] { done, busy });
+                h.Type("textBox10", "shutdown");
+                h.Set("isbatch", -1);
+                h.Get<ToolStripProgressBar>("toolStripProgressBar1").Maximum = 2;
+                h.Set("progress", 1);
+                h.Call("timer2_Tick", null, null);
+                Assert.Equal(-1, h.Get<int>("isbatch"));
+                go.Set();
+                busy.Join();
+                h.Call("timer2_Tick", null, null);
+                Assert.Equal(0, h.Get<int>("isbatch"));
+                Assert.True(h.WaitFor(() => File.Exists(h.Dir + "shutdown.log")));
+            }
+        }
+
+        [Fact]
         public void BatchLandscapeLineRunsTheLandscapeRange()
         {
             // The landscape tab filled as the landscape tests fill it (two weight combinations).

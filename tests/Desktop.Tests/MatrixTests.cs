@@ -47,6 +47,7 @@ namespace Desktop.Tests
         [InlineData("a\t0\t0\r\nb\t1\r\n", "Error: Number of elements of each line of the matrix do not match!\r\nAt line: 'b\t1'")]
         [InlineData("a\t0\t0\r\n", "Error: There should be at least two populations or individuals. ")]
         [InlineData("", "Error: There should be at least two populations or individuals. ")]
+        [InlineData(" \r\n\t\r\n", "Error: There should be at least two populations or individuals. ")]
         [InlineData("a\t0\t0\r\nb\t1\t1\r\na\t2\t2\r\n", "Error: Repeat pop/ind name found: a")]
         public void GeographicInputErrorsAreRefused(string sites, string message)
         {
@@ -56,6 +57,31 @@ namespace Desktop.Tests
                 h.Click("button1");
                 Assert.Equal(message, h.Messages.Single());
                 Assert.False(File.Exists(h.Dir + "D.bin"));
+                Assert.True(h.Get<TabControl>("tabControl1").Enabled);
+            }
+        }
+
+        [Fact]
+        public void HeaderLineOfTheCoordinatesIsRefused()
+        {
+            using (FormHarness h = new FormHarness())
+            {
+                h.Type("textBox7", "name\tx\ty\r\na\t0\t0\r\nb\t0\t1");
+                h.Click("button1");
+                Assert.Equal("Error: Line 'name' should hold a name, x and y.", h.Messages.Single());
+                Assert.True(h.Get<TabControl>("tabControl1").Enabled);
+            }
+        }
+
+        [Fact]
+        public void UnwritableOutputIsReported()
+        {
+            using (FormHarness h = new FormHarness())
+            {
+                Directory.CreateDirectory(h.Dir + "D.bin");
+                h.Type("textBox7", "a\t0\t0\r\nb\t0\t1");
+                h.Click("button1");
+                Assert.StartsWith("Error: File 'D.bin' could not be written.\r\n", h.Messages.Single());
                 Assert.True(h.Get<TabControl>("tabControl1").Enabled);
             }
         }
@@ -122,6 +148,40 @@ namespace Desktop.Tests
                     double[] w = kept[i].Split(',').Select(double.Parse).ToArray();
                     Assert.Equal(w[0] * 1 + w[1] * 2, m[i][0, 1]);
                 }
+            }
+        }
+
+        [Theory]
+        [InlineData(Barriers + "b1\tx\ty\r\nx\t0\t3\r\ny\t3\t0\r\n", "b1: 1", "Error: Repeat distance name found: b1")]
+        [InlineData(Barriers, "b1: 1, a", "Error: Weight 'a' of b1 is not a number.")]
+        public void BarrierInputErrorsAreRefused(string table, string weights, string message)
+        {
+            using (FormHarness h = new FormHarness())
+            {
+                h.Type("textBox4", table);
+                h.Type("textBox1", weights);
+                h.Click("button3");
+                Assert.Equal(message, h.Messages.Single());
+                Assert.False(File.Exists(h.Dir + "B.bin"));
+                Assert.True(h.Get<TabControl>("tabControl1").Enabled);
+            }
+        }
+
+        /// <summary>A missing-value marker in a distance table, in the genetic, custom and barrier boxes.</summary>
+        [Theory]
+        [InlineData("button2", "textBox3", "not a number")]
+        [InlineData("button15", "textBox6", "not a number")]
+        [InlineData("button3", "textBox4", "not an integer")]
+        public void NonNumericCellIsRefused(string button, string box, string what)
+        {
+            using (FormHarness h = new FormHarness())
+            {
+                h.Type("textBox9", "C");
+                h.Type("textBox1", "g1: 1");
+                h.Type(box, "g1\tA\tB\r\nA\t0\tNA\r\nB\t1\t0\r\n");
+                h.Click(button);
+                Assert.Equal("Error: Matrix 1 is not valid, 'NA' is " + what + ".\r\n", h.Messages.Single());
+                Assert.True(h.Get<TabControl>("tabControl1").Enabled);
             }
         }
 
@@ -196,6 +256,13 @@ namespace Desktop.Tests
                 h.Click("button7");
                 Assert.Equal("Done: Done, outupt has been saved in 'G.txt'.", h.Messages.Last());
                 Assert.Equal(view.Text, File.ReadAllText(h.Dir + "G.txt"));
+
+                // A name of the chosen order that the file does not hold is reported, in the view and the export.
+                h.Type("textBox7", "C\t0\t0\r\nA\t0\t0\r\nD\t0\t0");
+                order.SelectedIndex = 2;
+                h.Pump();
+                h.Click("button7");
+                Assert.Equal(new[] { "Error: Population 'D' is not in 'G.bin'.", "Error: Population 'D' is not in 'G.bin'." }, h.Messages.Skip(2));
             }
         }
     }
