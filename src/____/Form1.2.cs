@@ -379,8 +379,8 @@ namespace 测绘截图
                 string[] eee = this.textBox7.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < size; i++)
                 {
-                    // Each line must hold a tab, and there must be at least size lines.
-                    p.Add(eee[i].Substring(0, eee[i].IndexOf('\t')));
+                    // There must be at least size lines; a line with no tab is taken whole as a name.
+                    p.Add(eee[i].Split('\t')[0]);
                 }
             }
             else if (comboBox5.SelectedIndex == 3)

@@ -162,7 +162,7 @@ namespace 测绘截图
 
                {
 
-                  row.Add(xy[j].Substring(0, xy[j].IndexOf('\t')));
+                  row.Add(xy[j].Split('\t')[0]);
 
                }
 
