@@ -4,8 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-# --- native pieces (issues 3, 4) ---
-# issue 4: the Mantel library, the kernel32 and graphics-device stand-ins, the shutdown.exe stand-in,
+# --- native pieces ---
+# The Mantel library, the kernel32 and graphics-device stand-ins, the shutdown.exe stand-in,
 # copied next to the program and next to the desktop tests.
 mkdir -p build/native
 gcc -O2 -shared -fPIC -o build/native/libmantel.so src/____/native/mantel.c -lm
@@ -14,7 +14,7 @@ gcc -O2 -shared -fPIC -o build/native/libkernel32.so stubs/kernel32/kernel32.c -
 cp stubs/shutdown/shutdown.exe build/native/ && chmod +x build/native/shutdown.exe
 for d in src/____/bin/Debug/net48 tests/Desktop.Tests/bin/Debug/net48; do mkdir -p "$d" && cp build/native/* "$d"/; done
 
-# --- desktop program (issue 2) ---
+# --- desktop program ---
 # Building the tests builds the program (src/____/bin/Debug/net48) too; the runner goes by its exit code.
 dotnet build -v q -nologo tests/Desktop.Tests/Desktop.Tests.csproj
 # The tests save settings to the registry, which Mono keeps under $HOME: they get a home of their own.
