@@ -21,10 +21,10 @@ dotnet build -v q -nologo tests/Desktop.Tests/Desktop.Tests.csproj
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 HOME="$(mktemp -d)" xvfb-run -a mono "$runner" tests/Desktop.Tests/bin/Debug/net48/Desktop.Tests.dll -parallel none -noshadow
 
-# --- plug-in: the Ogg Opus reader stand-in (issue 7), loaded by the example host at run time ---
+# --- plug-in: the Ogg Opus reader stand-in, loaded by the example host at run time ---
 dotnet build -v q -nologo stubs/Concentus.Oggfile/Concentus.Oggfile.csproj
 
-# --- plug-in (issue 5) ---
+# --- plug-in ---
 # Building the tests builds the plug-in, the host's stand-ins and the example host; the tests run
 # the example host's scenarios and the plug-in's rules.
 dotnet test -v q -nologo tests/Isolation.Tests/Isolation.Tests.csproj

@@ -6,7 +6,7 @@ using Xunit;
 namespace Isolation.Tests
 {
     /// <summary>
-    /// Name-call clips fetched over the network messages (jobs 2, 3 and 4 of issue 7). me (player 0,
+    /// Name-call clips fetched over the network messages. me (player 0,
     /// local) is alone inside at tier 2 after being with bob (player 1), so bob is the one copied.
     /// </summary>
     public class VoiceClipTests

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Isolation.Tests
 {
-    /// <summary>The voice-sharing prompt in orbit, its answers and where they are kept (jobs 1, 4 and 5 of issue 7).</summary>
+    /// <summary>The voice-sharing prompt in orbit, its answers and where they are kept.</summary>
     public class VoicePromptTests
     {
         private const string Orbit = "round\nload\nplayer me 0 0 0 local\nplayer bob 3 0 0\nhost bob\n";
