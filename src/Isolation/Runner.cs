@@ -499,17 +499,17 @@ namespace Isolation
         {
             switch (d.Id)
             {
-                case "ItemDrop": return new ItemDropEffect { Def = d };
-                case "Door": return new DoorEffect { Def = d };
-                case "WalkieStatic": return new WalkieStaticEffect { Def = d };
-                case "LightFlicker": return new LightFlickerEffect { Def = d };
-                case "FootstepsBehind": return new FootstepsBehindEffect { Def = d };
-                case "FootstepsAhead": return new FootstepsAheadEffect { Def = d };
-                case "FriendItem": return new FriendItemEffect { Def = d };
-                case "FlashlightStutter": return new FlashlightStutterEffect { Def = d };
-                case "NameTag": return new NameTagEffect { Def = d };
-                case "Silhouette": return new SilhouetteEffect { Def = d };
-                case "NameCall": return new NameCallEffect { Def = d };
+                case EffectDefs.ItemDrop: return new ItemDropEffect { Def = d };
+                case EffectDefs.Door: return new DoorEffect { Def = d };
+                case EffectDefs.WalkieStatic: return new WalkieStaticEffect { Def = d };
+                case EffectDefs.LightFlicker: return new LightFlickerEffect { Def = d };
+                case EffectDefs.FootstepsBehind: return new FootstepsBehindEffect { Def = d };
+                case EffectDefs.FootstepsAhead: return new FootstepsAheadEffect { Def = d };
+                case EffectDefs.FriendItem: return new FriendItemEffect { Def = d };
+                case EffectDefs.FlashlightStutter: return new FlashlightStutterEffect { Def = d };
+                case EffectDefs.NameTag: return new NameTagEffect { Def = d };
+                case EffectDefs.Silhouette: return new SilhouetteEffect { Def = d };
+                case EffectDefs.NameCall: return new NameCallEffect { Def = d };
             }
             return null;
         }
@@ -517,7 +517,7 @@ namespace Isolation
         private static bool NeedsInside(EffectDef d)
         {
             // All other effects require the player to be inside.
-            return d.Id != "WalkieStatic" && d.Id != "FlashlightStutter";
+            return d.Id != EffectDefs.WalkieStatic && d.Id != EffectDefs.FlashlightStutter;
         }
 
         private void FillCtx(PlayerControllerB local)

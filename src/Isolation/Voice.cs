@@ -145,7 +145,7 @@ namespace Isolation
         {
             // After a timeout (_gaveUpToday) or two fetches, nothing more is asked until ResetDay.
             if (_gaveUpToday || _pendingReq >= 0 || _fetchesToday >= MaxFetchesPerDay) return;
-            if (!Cfg.EffectOn["NameCall"].Value) return;
+            if (!Cfg.EffectOn[EffectDefs.NameCall].Value) return;
             int speakerIndex = IndexOf(speaker);
             int targetIndex = IndexOf(local);
             // A clip already cached for this speaker makes a fetch pointless.
