@@ -59,7 +59,7 @@ namespace Isolation
             Look();
             if (_create != null && _streamCtor != null && _decodeNext != null && _hasNext != null)
             {
-                List<float> all = new List<float>(48000 * 3);
+                List<float> all = new List<float>(Rate * 3);
                 object dec = _create.Invoke(null, new object[] { Rate, 1, null });
                 using (MemoryStream ms = new MemoryStream(data))
                 {
@@ -86,7 +86,7 @@ namespace Isolation
         {
             float[] all = Decode(data);
             // Under 0.4 s (19200 samples) counts as no clip.
-            if (all == null || all.Length < 48000 * 0.4f) return null;
+            if (all == null || all.Length < Rate * 0.4f) return null;
             // For example, 2.5 s gives 120000 samples.
             int max = (int)(Rate * maxSeconds);
             if (all.Length > max) Array.Resize(ref all, max);

@@ -352,7 +352,7 @@ namespace Isolation
             using (FastBufferWriter w = new FastBufferWriter(16 + n, Unity.Collections.Allocator.Temp))
             {
                 w.WriteValueSafe(id);
-                int len = refused ? -1 : n;
+                int len = refused ? NotAllowed : n;
                 w.WriteValueSafe(len);
                 if (n > 0) w.WriteBytesSafe(bytes, n);
                 m.CustomMessagingManager.SendNamedMessage(ClipMsg, to, w, NetworkDelivery.ReliableFragmentedSequenced);
@@ -483,7 +483,7 @@ namespace Isolation
                     r.ReadBytesSafe(ref bytes, n);
                 }
                 // -1 is the refusal marker written by SendClip.
-                OnClip(id, bytes, n == -1);
+                OnClip(id, bytes, n == NotAllowed);
             }
             catch (Exception e)
             {
@@ -563,7 +563,7 @@ namespace Isolation
                 if (kv.Value == null || kv.Value.Length == 0) continue;
                 // Mono at 48 kHz, matching OpusDecode.Rate. A 2.5 s trimmed clip is 120000
                 // samples.
-                AudioClip clip = AudioClip.Create("IsolationVoice", kv.Value.Length, 1, 48000, false);
+                AudioClip clip = AudioClip.Create("IsolationVoice", kv.Value.Length, 1, OpusDecode.Rate, false);
                 clip.SetData(kv.Value, 0);
                 AudioClip old;
                 // A newer clip for the same player replaces the older one, which is destroyed.
