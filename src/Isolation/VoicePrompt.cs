@@ -289,7 +289,7 @@ namespace Isolation
             float boxH = Mathf.Min(560f, h - 80f);
             GUILayout.BeginArea(new Rect((w - boxW) / 2f, (h - boxH) / 2f, boxW, boxH), _box);
             GUILayout.Space(10f);
-            GUILayout.Label("<b>Isolation: share your voice for name calls?</b>", _title);
+            GUILayout.Label("<b>" + ShareText.Title + "</b>", _title);
             GUILayout.Space(8f);
 
             _scroll = GUILayout.BeginScrollView(_scroll, GUILayout.ExpandHeight(true));
@@ -304,11 +304,11 @@ namespace Isolation
             GUILayout.EndScrollView();
 
             GUILayout.Space(10f);
-            if (GUILayout.Button("Allow", _btn))
+            if (GUILayout.Button(ShareText.BtnAllow, _btn))
             {
                 Answer(ShareAnswer.Yes);
             }
-            else if (GUILayout.Button("Don't share my voice", _btn))
+            else if (GUILayout.Button(ShareText.BtnNo, _btn))
             {
                 Answer(ShareAnswer.No);
             }
