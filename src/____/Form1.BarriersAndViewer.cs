@@ -192,7 +192,7 @@ namespace 测绘截图
                     }
                 }
             }
-            bool a = true;
+            bool warn = true;
             foreach (barrier m in barriers.Values)
             {
                 if (m.weights == null)
@@ -200,9 +200,9 @@ namespace 测绘截图
                     // A matrix with no weight line gets the single weight 1.0. The warning is
                     // shown only once.
                     m.weights = new List<double>() { 1.0 };
-                    if (a)
+                    if (warn)
                     {
-                        a = false;
+                        warn = false;
                         MessageBox.Show("Some matrix have no weight, a default weight of 1 is assigned.", "Warning");
                     }
                 }
@@ -316,7 +316,6 @@ namespace 测绘截图
             textBox2.Text = "";
             string fn = this.comboBox6.Text + ".bin";
             string fnp = this.comboBox6.Text;
-            string fnt = this.comboBox6.Text + ".txt";
             if (!File.Exists(fn))
             {
                 return;
@@ -334,7 +333,7 @@ namespace 测绘截图
             br.ReadInt32();
             int size = br.ReadInt32();
             int nextblo = br.ReadInt32();
-            string namestr = UTF8Encoding.UTF8.GetString(br.ReadBytes(nextblo - 12));
+            string namestr = Encoding.UTF8.GetString(br.ReadBytes(nextblo - 12));
             string[] names = namestr.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             StreamWriter sw = new StreamWriter(new MemoryStream());
             // Each record is a 1-byte flag followed by size*size doubles. For size 3 a record is
@@ -376,29 +375,29 @@ namespace 测绘截图
             }
             else if (comboBox5.SelectedIndex == 2)
             {
-                string[] eee = this.textBox7.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = this.textBox7.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < size; i++)
                 {
                     // There must be at least size lines; a line with no tab is taken whole as a name.
-                    p.Add(eee[i].Split('\t')[0]);
+                    p.Add(lines[i].Split('\t')[0]);
                 }
             }
             else if (comboBox5.SelectedIndex == 3)
             {
-                string[] eee = this.textBox3.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                eee = eee[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = this.textBox3.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                lines = lines[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < size; i++)
                 {
-                    p.Add(eee[i + 1]);
+                    p.Add(lines[i + 1]);
                 }
             }
             else if (comboBox5.SelectedIndex == 4)
             {
-                string[] eee = this.textBox4.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                eee = eee[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = this.textBox4.Text.Split(new string[2] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                lines = lines[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < size; i++)
                 {
-                    p.Add(eee[i + 1]);
+                    p.Add(lines[i + 1]);
                 }
             }
             for (int i = 0; i < p.Count; i++)
@@ -455,7 +454,7 @@ namespace 测绘截图
             int count = br.ReadInt32();
             int size = br.ReadInt32();
             int nextblo = br.ReadInt32();
-            string namestr = UTF8Encoding.UTF8.GetString(br.ReadBytes(nextblo - 12));
+            string namestr = Encoding.UTF8.GetString(br.ReadBytes(nextblo - 12));
             string[] names = namestr.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             int bytelen = size * size * 8;
@@ -485,7 +484,7 @@ namespace 测绘截图
             int count = br.ReadInt32();
             int size = br.ReadInt32();
             int nextblo = br.ReadInt32();
-            string namestr = UTF8Encoding.UTF8.GetString(br.ReadBytes(nextblo - 12));
+            string namestr = Encoding.UTF8.GetString(br.ReadBytes(nextblo - 12));
             string[] names = namestr.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             int bytelen = size * size * 8;
             br.BaseStream.Position = nextblo;

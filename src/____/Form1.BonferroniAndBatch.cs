@@ -68,8 +68,7 @@ namespace 测绘截图
             // Sorting makes the file name independent of which factor box holds which matrix, so
             // the same set of factors always maps to one results file.
             matrixs.Sort();
-            int number_of_matrix = matrixs.Count;
-            switch (number_of_matrix)
+            switch (matrixs.Count)
             {
                 case 1:
                     matrixstr1 = matrixs[0];
@@ -187,16 +186,15 @@ namespace 测绘截图
                 string[] sua = GetMatrixFactorName(mantelmatrix);
                 double[] ws = new double[sua.Length];
                 double[] statistics = new double[sua.Length];
-                double[] r = new double[lines];
-                double[] z = new double[lines];
                 double[] p = new double[lines];
+                double[] r = new double[lines];
+                double[] r2 = new double[lines];
                 int[] sid = new int[lines];
                 int count = 0;
                 while (!sr.EndOfStream)
                 {
                     string readline = sr.ReadLine();
-                    char[] chArray2 = new char[] { '\t' };
-                    string[] split = readline.Split(chArray2);
+                    string[] split = readline.Split('\t');
                     // The first field may start with a byte-order mark, which int.Parse would
                     // reject, so it is stripped before parsing the id.
                     if (split[0][0] == '\ufeff')
@@ -207,15 +205,14 @@ namespace 测绘截图
                     {
                         sid[count] = int.Parse(split[0]);
                     }
-                    // Tab-separated columns are fixed: id, z, r, p, then the factor statistics
+                    // Tab-separated columns are fixed: id, r, p, r2, then the factor statistics
                     // field.
-                    z[count] = double.Parse(split[1]);
-                    r[count] = double.Parse(split[2]);
-                    p[count] = double.Parse(split[3]);
-                    chArray2 = new char[] { ':', ',' };
+                    r[count] = double.Parse(split[1]);
+                    p[count] = double.Parse(split[2]);
+                    r2[count] = double.Parse(split[3]);
                     // temp[0] is the text before the first colon, so factor values start at index
                     // 1. The field must hold at least as many values as sua has names.
-                    string[] temp = split[4].Split(chArray2);
+                    string[] temp = split[4].Split(':', ',');
                     // The tiny starting value keeps the division defined when every statistic on a
                     // line is zero.
                     double sumwi = 1E-100;
@@ -226,10 +223,10 @@ namespace 测绘截图
                     }
                     for (int i = 0; i < ws.Length; i++)
                     {
-                        // Each line adds -ln(r) to the factors in proportion to their statistics.
-                        // For example, r = 0.5 with statistics 1 and 3 gives -ln 0.5 ≈ 0.693,
+                        // Each line adds -ln(p) to the factors in proportion to their statistics.
+                        // For example, p = 0.5 with statistics 1 and 3 gives -ln 0.5 ≈ 0.693,
                         // split as 0.173 and 0.520.
-                        ws[i] += (-Math.Log(r[count]) * statistics[i]) / sumwi;
+                        ws[i] += (-Math.Log(p[count]) * statistics[i]) / sumwi;
                     }
                     count++;
                 }
@@ -238,15 +235,14 @@ namespace 测绘截图
                 maxNulls[lines - 1] = lines;
                 for (int i = lines - 2; i >= 0; i--)
                 {
-                    if (r[i] == r[i + 1])
+                    if (p[i] == p[i + 1])
                     {
                         maxNulls[i] = maxNulls[i + 1];
                     }
                 }
                 double sumWs = 0.0;
-                foreach (double ws1 in ws)
+                foreach (double wi in ws)
                 {
-                    double wi = ws1;
                     sumWs += wi;
                 }
                 // After this loop the factor shares sum to 1.
@@ -254,24 +250,23 @@ namespace 测绘截图
                 {
                     ws[i] /= sumWs;
                 }
-                int sigCount_total = 0;
-                int sigCount_negative = 0;
-                int sigCount_zero = 0;
+                int nsigpos = 0;
+                int nsigneg = 0;
+                int nnsig = 0;
                 // A non-numeric alpha throws FormatException here.
                 double alpha = double.Parse(this.comboBox8.Text);
                 // These starting values are replaced by the out arguments. bonferroni may return
                 // null, which the message formatting allows for.
-                PR consMaxSigR = new PR(sid[0], z[0], r[0], p[0]);
-                PR consMaxSigR2 = new PR(sid[0], z[0], r[0], p[0]);
-                this.bonferroni(sid, z, r, p, alpha, out sigCount_total, out sigCount_negative, out sigCount_zero, out consMaxSigR, out consMaxSigR2);
+                PR consMaxSigR = new PR(sid[0], r[0], p[0], r2[0]);
+                PR consMaxSigR2 = new PR(sid[0], r[0], p[0], r2[0]);
+                this.bonferroni(sid, r, p, r2, alpha, out nsigpos, out nsigneg, out nnsig, out consMaxSigR, out consMaxSigR2);
                 string message = "Max significant R: \r\n{5}\r\nMax significant R2: \r\n{6}\r\nBonferroni adjust with alpha={0}\r\n  #total={4}\r\n  #(r < 0)={1}\r\n  #(r = 0)={2}\r\n  #(r > 0)={3}\r\n\r\nContribution of each factor (w*i)";
                 // Argument positions must match the placeholders: {5} and {6} hold the strongest
                 // results and are blank when null.
-                message = string.Format(message, new object[] { alpha, sigCount_negative, sigCount_zero, sigCount_total, lines, (consMaxSigR == null) ? "" : consMaxSigR.ToString(decstr), (consMaxSigR2 == null) ? "" : consMaxSigR2.ToString(decstr) });
+                message = string.Format(message, new object[] { alpha, nsigneg, nnsig, nsigpos, lines, (consMaxSigR == null) ? "" : consMaxSigR.ToString(decstr), (consMaxSigR2 == null) ? "" : consMaxSigR2.ToString(decstr) });
                 for (int i = 0; i < sua.Length; i++)
                 {
-                    string message2 = message;
-                    message = message2 + "\r\n  " + sua[i] + ": " + ws[i].ToString(decstr);
+                    message = message + "\r\n  " + sua[i] + ": " + ws[i].ToString(decstr);
                 }
                 MessageBox.Show(message, "Results");
             }

@@ -284,8 +284,8 @@ namespace 测绘截图
             string[] facs = GetMatrixFactorName(testname);
             double[] totalcontribute = new double[facs.Length];
             double[] contribute = new double[facs.Length];
-            double[] ri = new double[N];
             double[] pi = new double[N];
+            double[] ri = new double[N];
             double[] r2i = new double[N];
             int[] id = new int[N];
 
@@ -305,8 +305,8 @@ namespace 测绘截图
                     id[num] = int.Parse(word[0]);
                 }
 
-                pi[num] = double.Parse(word[1]);
-                ri[num] = double.Parse(word[2]);
+                ri[num] = double.Parse(word[1]);
+                pi[num] = double.Parse(word[2]);
                 r2i[num] = double.Parse(word[3]);
                 // The fifth field splits on ':' and ','; the first token is skipped and the next
                 // facs.Length tokens are read in the same order as facs, so a line with fewer
@@ -322,10 +322,10 @@ namespace 测绘截图
                 }
                 for (int iik = 0; iik < totalcontribute.Length; iik++)
                 {
-                    // Each test adds -ln(ri) times the factor's share of that line's
-                    // contributions. Example: ri = 0.01 with contributions 3 and 1 gives 4.605 ×
+                    // Each test adds -ln(pi) times the factor's share of that line's
+                    // contributions. Example: pi = 0.01 with contributions 3 and 1 gives 4.605 ×
                     // 0.75 = 3.45 and 4.605 × 0.25 = 1.15.
-                    totalcontribute[iik] += (-Math.Log(ri[num])) * contribute[iik] / suk;
+                    totalcontribute[iik] += (-Math.Log(pi[num])) * contribute[iik] / suk;
                 }
                 num++;
             }
@@ -334,7 +334,7 @@ namespace 测绘截图
             l1[N - 1] = N;
             for (int l = N - 2; l >= 0; l--)
             {
-                if (ri[l] == ri[l + 1])
+                if (pi[l] == pi[l + 1])
                     l1[l] = l1[l + 1];
             }
             double tc = 0;
@@ -348,9 +348,9 @@ namespace 测绘截图
                 // factors.
                 totalcontribute[l] /= tc;
             }
-            int n;
-            int m;
-            int lz;
+            int nsigpos;
+            int nsigneg;
+            int nnsig;
             PR maxr;
             PR maxr2;
             double f1 = double.Parse(comboBox8.Text);
@@ -358,15 +358,15 @@ namespace 测绘截图
 
 
 
-            maxr = new PR(id[0], pi[0], ri[0], r2i[0]);
-            maxr2 = new PR(id[0], pi[0], ri[0], r2i[0]);
-            // The third column (ri) is passed as fdr's P argument and the second column (pi) as
-            // its R argument, so significance and ordering inside fdr run on ri, the same value
+            maxr = new PR(id[0], ri[0], pi[0], r2i[0]);
+            maxr2 = new PR(id[0], ri[0], pi[0], r2i[0]);
+            // The third column (pi) is passed as fdr's P argument and the second column (ri) as
+            // its R argument, so significance and ordering inside fdr run on pi, the same value
             // whose -log weights the factor contributions.
-            fdr(id, pi, ri, r2i, f1, out n, out m, out lz, out maxr, out maxr2);
+            fdr(id, ri, pi, r2i, f1, out nsigpos, out nsigneg, out nnsig, out maxr, out maxr2);
 
 
-            string s1 = string.Format("Max significant R: \r\n{5}\r\nMax significant R2: \r\n{6}\r\nFDR adjust with alpha={0}\r\n  #total={4}\r\n  #(r < 0)={1}\r\n  #(r = 0)={2}\r\n  #(r > 0)={3}\r\n\r\nContribution of each factor (w*i)", f1, m, lz, n, N, maxr == null ? "" : maxr.ToString(decstr), maxr2 == null ? "" : maxr2.ToString(decstr));
+            string s1 = string.Format("Max significant R: \r\n{5}\r\nMax significant R2: \r\n{6}\r\nFDR adjust with alpha={0}\r\n  #total={4}\r\n  #(r < 0)={1}\r\n  #(r = 0)={2}\r\n  #(r > 0)={3}\r\n\r\nContribution of each factor (w*i)", f1, nsigneg, nnsig, nsigpos, N, maxr == null ? "" : maxr.ToString(decstr), maxr2 == null ? "" : maxr2.ToString(decstr));
 
             for (int l = 0; l < facs.Length; l++)
             {
@@ -396,7 +396,7 @@ namespace 测绘截图
             int i1 = P.Length;
             // The negative tail is mirrored as 1 + 1/n − P. Example: n = 100, P = 0.99 gives 1.01
             // − 0.99 = 0.02.
-            double ra = 1 + (double)1 / i1;
+            double ra = 1 + 1.0 / i1;
             for (int a = 0; a < i1; a++)
             {
                 if (P[a] < 0.05)
@@ -487,8 +487,8 @@ namespace 测绘截图
             int i1 = P.Length;
             // Fixed per-test threshold alpha/n. Example: alpha 0.05 with 100 tests gives 0.0005;
             // the negative tail uses the same mirrored value 1 + 1/n − P.
-            double p = (double)alpha / i1;
-            double t1 = 1 + (double)1 / i1;
+            double p = alpha / i1;
+            double t1 = 1 + 1.0 / i1;
             for (int a = 0; a < i1; a++)
             {
                 if (P[a] < p)

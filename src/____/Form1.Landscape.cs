@@ -184,7 +184,7 @@ namespace 测绘截图
                                         {
                                             // Cell values are taken as degrees. A cell of 30 gives
                                             // b + a*0.5, and a cell of 90 gives b + a.
-                                            tbarrier.mat2[i, j] = (float)(b + a * Math.Sin(tbarrier.mat2[i, j] / 180f * 3.141592653));
+                                            tbarrier.mat2[i, j] = (float)(b + a * Math.Sin(tbarrier.mat2[i, j] / 180f * Math.PI));
                                         }
                                         else tbarrier.mat2[i, j] = 0;
                                 break;
@@ -193,7 +193,7 @@ namespace 测绘截图
                                     for (int j = 0; j < IY; j++)
                                         if (tbarrier.mat2[i, j] >= tbarrier.xrange1 && tbarrier.mat2[i, j] <= tbarrier.xrange2)
                                         {
-                                            tbarrier.mat2[i, j] = (float)(b + a * Math.Cos(tbarrier.mat2[i, j] / 180f * 3.141592653));
+                                            tbarrier.mat2[i, j] = (float)(b + a * Math.Cos(tbarrier.mat2[i, j] / 180f * Math.PI));
                                         }
                                         else tbarrier.mat2[i, j] = 0;
                                 break;
@@ -288,8 +288,8 @@ namespace 测绘截图
             }
             // numericUpDown2 is the top edge and numericUpDown3 the bottom edge, with 5 and 4 the
             // left and right edges. The bounds are inclusive.
-            double notenough = (double)numericUpDown2.Value;
-            double enough = (double)numericUpDown3.Value;
+            double top = (double)numericUpDown2.Value;
+            double bottom = (double)numericUpDown3.Value;
             double left = (double)numericUpDown5.Value;
             double right = (double)numericUpDown4.Value;
             int xmin = int.MaxValue;
@@ -299,13 +299,13 @@ namespace 测绘截图
             List<pos> posin = new List<pos>();
             foreach (pos t in posx.Values)
             {
-                if (t.X < left || t.X > right || t.Y > notenough || t.Y < enough) { MessageBox.Show("Sampling location out of range.", "Error"); tabControl1.Enabled = true; return; }
+                if (t.X < left || t.X > right || t.Y > top || t.Y < bottom) { MessageBox.Show("Sampling location out of range.", "Error"); tabControl1.Enabled = true; return; }
                 // The position is converted to a fraction of the extent along its own row and
                 // column, then scaled to a cell index. A site halfway across lands on column
                 // round(0.5*(IY-1)), and rows count from the top edge. The pos objects are
                 // overwritten in place with grid indices.
                 double x1 = getdistance(left, t.Y, t.X, t.Y) / getdistance(left, t.Y, right, t.Y);
-                double y1 = getdistance(t.X, notenough, t.X, t.Y) / getdistance(t.X, notenough, t.X, enough);
+                double y1 = getdistance(t.X, top, t.X, t.Y) / getdistance(t.X, top, t.X, bottom);
                 t.X = Math.Round(x1 * (IY - 1));
                 t.Y = Math.Round(y1 * (IX - 1));
                 if (t.X < xmin) xmin = (int)t.X;

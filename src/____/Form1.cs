@@ -39,9 +39,9 @@ namespace 测绘截图 {
 
         bool readtable(string a, string[,] tab, int i, int width) 
         {
-            string[] _a = a.Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            if (_a.Length != width) return false;
-            for (int j = 0; j < _a.Length; j++) tab[i, j] = _a[j];
+            string[] cells = a.Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (cells.Length != width) return false;
+            for (int j = 0; j < cells.Length; j++) tab[i, j] = cells[j];
             return true;
         }
         string readtable(string a, out string[,] re)
@@ -51,13 +51,13 @@ namespace 测绘截图 {
             // line. A result of "" means every row matched the width of the first row. Empty or
             // blank text gives a table of no rows, one column wide so that the callers' rows %
             // columns stays defined.
-            string[] _a = Array.FindAll(a.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), l => l.Trim() != "");
-            int width = _a.Length == 0 ? 1 : _a[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
-            int height = _a.Length;
+            string[] lines = Array.FindAll(a.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), l => l.Trim() != "");
+            int width = lines.Length == 0 ? 1 : lines[0].Split(new char[1] { '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
+            int height = lines.Length;
             re = new string[height, width];
             for (int i = 0; i < height; i++) 
             {
-                if (!readtable(_a[i], re, i, width)) return _a[i];
+                if (!readtable(lines[i], re, i, width)) return lines[i];
             }
             return "";
         }
@@ -136,9 +136,9 @@ namespace 测绘截图 {
             int mcount = br.ReadInt32(), metaend = br.ReadInt32(), pos8 = mcount * mcount * 8 + 1;
             br.BaseStream.Position = metaend + pos8 * id;
             // This reads the flag byte at the start of slot id.
-            int a = br.ReadBoolean() ? 1 : 0;
+            bool written = br.ReadBoolean();
             br.Close();
-            return a == 1;
+            return written;
         }
 
         /// <summary>
@@ -384,7 +384,7 @@ namespace 测绘截图 {
             byte[] a = new byte[pos8];
             // The row-major doubles are copied as raw bytes after the flag byte, so mat must be at
             // least mcount by mcount.
-            Buffer.BlockCopy((Array)mat, 0, a, 1, (pos8 - 1));
+            Buffer.BlockCopy(mat, 0, a, 1, pos8 - 1);
             a[0] = 1;
             bw.Write(a);
             bw.Close();
@@ -410,7 +410,7 @@ namespace 测绘截图 {
             BinaryWriter bw = new BinaryWriter(new FileStream(output, FileMode.Open, FileAccess.Write, FileShare.ReadWrite));
             bw.BaseStream.Position = metaend + pos8 * id;
             byte[] a = new byte[pos8];
-            Buffer.BlockCopy((Array)mat, 0, a, 1, (pos8 - 1));
+            Buffer.BlockCopy(mat, 0, a, 1, pos8 - 1);
             a[0] = 1;
             bw.Write(a);
             bw.Close();
@@ -637,9 +637,8 @@ namespace 测绘截图 {
                 pars.Add(parv.Substring(1)); 
                 return; 
             }
-            foreach (double d0 in b[lay].weights)
+            foreach (double d in b[lay].weights)
             {
-                double d = d0;
                 getbarrierpars(lay + 1, pars, parv + "," + d, b);
             }
         }
@@ -664,10 +663,8 @@ namespace 测绘截图 {
             // c is reused for every weight of this layer. That holds because deeper calls only
             // read it into their own arrays, and the leaf writes it to the file before returning.
             double[,] c = new double[n, n];
-            double d;
-            foreach (double d0 in b[lay].weights)
+            foreach (double d in b[lay].weights)
             {
-                d = d0;
                 for (int i = 0; i < n; i++) for (int j = 0; j < n; j++) c[i, j] = cval[i, j] + d * b[lay].mat[i, j];
                 getbarriervals(lay + 1, c, parv + "," + d, b, n);
             }
