@@ -286,7 +286,7 @@ namespace Isolation
                 ConfigValue = answer,
                 WriteRecord = true,
                 Record = Record,
-                Log = before != Effective ? LogLine(Effective, (string)null) : null,
+                Log = before != Effective ? LogLine(Effective, null) : null,
             };
         }
 
@@ -387,7 +387,7 @@ namespace Isolation
             {
                 WriteRecord = true,
                 Record = Record,
-                Log = LogLine(Config, startup ? "from the config file" : (string)null),
+                Log = LogLine(Config, startup ? "from the config file" : null),
             };
         }
 

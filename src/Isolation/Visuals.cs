@@ -134,7 +134,7 @@ namespace Isolation
                 clone.transform.SetParent(null, false);
 
                 // Detached at the source canvas's world scale, unrotated.
-                clone.transform.localScale = ((Component)source).transform.lossyScale;
+                clone.transform.localScale = source.transform.lossyScale;
                 clone.transform.rotation = Quaternion.identity;
 
                 foreach (CanvasGroup cg in clone.GetComponentsInChildren<CanvasGroup>(true))

@@ -52,7 +52,7 @@ namespace Isolation
 
                 // With no bridge this is false, never null, so the gate's longer unknown-state
                 // wait applies only when the bridge is loaded.
-                bool? mimicOpen = MimicBridge.Present ? (bool?)MimicBridge.ConsentPromptOpen() : false;
+                bool? mimicOpen = MimicBridge.Present ? MimicBridge.ConsentPromptOpen() : false;
 
                 // The gate returns true once. It then stays Open and returns false until Close
                 // calls Closed().
