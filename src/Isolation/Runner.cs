@@ -359,7 +359,7 @@ namespace Isolation
                 }
                 if (d < nearest) nearest = d;
                 if (d > LosRange) _los[i] = false;
-                else if (i == coneSlot && cam != null) _los[i] = Fx.Clear(cam.transform.position, f.transform.position + Vector3.up * RegroupHold);
+                else if (i == coneSlot && cam != null) _los[i] = Fx.Clear(cam.transform.position, f.transform.position + Vector3.up * 1.5f);
                 // Within 5 units counts without sight; up to RegroupDistance it needs the cached
                 // line of sight.
                 bool proximity = d <= 5f || (d <= Cfg.RegroupDistance.Value && _los[i]);
