@@ -819,7 +819,7 @@ namespace Isolation
             c.a = 0.6f;
             GUI.color = c;
             // Level is read as 0–100. At level 50 the fill is 60 of the 120 pixels.
-            GUI.DrawTexture(new Rect(x, y, w * level / 100f, h), Texture2D.whiteTexture);
+            GUI.DrawTexture(new Rect(x, y, w * level / MeterMath.Max, h), Texture2D.whiteTexture);
             GUI.color = prev;
         }
     }
