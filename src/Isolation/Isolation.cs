@@ -519,7 +519,7 @@ namespace Isolation
             // A level of 0 or less stops here without calling Mimic+ at all.
             if (level <= 0) { Plugin.Debug("Voice: no Mimic+ name clip (the speaker hasn't allowed Mimic+ recording on this host)"); return null; }
             // The third argument is true only for consent level 2 or higher.
-            try { return _nameClip.Invoke(null, new object[] { speakerKey, targetKey, level >= 2 }) as byte[]; }
+            try { return _nameClip.Invoke(null, new object[] { speakerKey, targetKey, level >= ShareRules.LevelMirageAndMimic }) as byte[]; }
             catch (Exception e) { Plugin.Warn("mimic-nameclip", "Mimic+ NameClip failed: " + (e.InnerException ?? e).Message); return null; }
         }
     }

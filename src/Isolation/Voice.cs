@@ -293,7 +293,7 @@ namespace Isolation
             // From sharing level 2 on, a Mimic+ name clip of the speaker is
             // preferred over the Mirage fallback. We never store or synthesise
             // the voice ourselves.
-            if (level >= 2 && MimicBridge.HasGatedNameClip)
+            if (level >= ShareRules.LevelMirageAndMimic && MimicBridge.HasGatedNameClip)
             {
                 byte[] own = MimicBridge.NameClip(MimicBridge.KeyOf(speaker), MimicBridge.KeyOf(target));
                 // An empty or oversized Mimic+ clip counts as missing and falls through to the
@@ -431,7 +431,7 @@ namespace Isolation
                     bytes = new byte[n];
                     r.ReadBytesSafe(ref bytes, n);
                 }
-                if (level > 2) level = 0; // anything malformed is "no"
+                if (level > ShareRules.LevelMirageAndMimic) level = 0; // anything malformed is "no"
                 for (int i = 0; i < Relays.Count; i++)
                 {
                     Relay relay = Relays[i];
