@@ -95,7 +95,7 @@ namespace Isolation
         public const int BaseTextVersion = 1;
         public const int MimicClipTextVersion = 2;
 
-        // voice detail on the wire: none / Mirage's magnitude-only / Mirage's magnitude+pitch
+        // voice detail on the wire: none / Mirage recordings only / Mirage recordings or a Mimic+ name clip
         public const byte LevelNone = 0;
         public const byte LevelMirage = 1;
         public const byte LevelMirageAndMimic = 2;

@@ -93,7 +93,7 @@ namespace Isolation
             {
                 Decoded.Clear();
             }
-            // Used clips are NOT destroyed here: the name-call breath may still
+            // Used clips are NOT destroyed here: the name-call clip may still
             // be playing at day start. EndDayCleanup (orbit) destroys them.
         }
 
