@@ -38,7 +38,7 @@ namespace 测绘截图
 
          string binfile = comboBox6.Text + ".bin";
 
-         string albeltext = comboBox6.Text;
+         string filelabel = comboBox6.Text;
 
          string csvfile = comboBox6.Text + ".txt";
 
@@ -87,7 +87,7 @@ namespace 测绘截图
 
             csv.Write("Matrix ");
 
-            csv.Write(albeltext);
+            csv.Write(filelabel);
 
             csv.Write(i + 1);
 

@@ -273,7 +273,7 @@ namespace 测绘截图
             landscapeparvn = new List<landscapeparv>();
             // Fills landscapeparvn, whose count and names set the parameter range and the matrix
             // file below.
-            getbarrierpars2(0, header, bvs, "", barriers);
+            getlandscapepars(0, header, bvs, "", barriers);
             string[,] table = null;
             string er = readtable(textBox7.Text, out table);
             if (er != "") { MessageBox.Show("Number of elements of each line of the matrix do not match in coordinate textbox!\r\nAt line: '" + er + "'", "Error"); tabControl1.Enabled = true; return; }
@@ -374,7 +374,7 @@ namespace 测绘截图
                 // One step per site pair plus one. For example, 5 sites give 11.
                 toolStripProgressBar1.Maximum = posin.Count * (posin.Count - 1) / 2 + 1;
                 threads = new Thread[1];
-                threads[0] = new Thread(process2);
+                threads[0] = new Thread(previewlandscape);
                 threads[0].IsBackground = true;
                 // A selection is guaranteed by the check at the top.
                 int selected = listViewDouble1.SelectedItems[0].Index;
@@ -411,7 +411,7 @@ namespace 测绘截图
         /// <summary>
         /// Copies the grid positions of each site into a new array in the same order.
         /// </summary>
-        private Form1.posc[] postopos2(List<pos> pos)
+        private Form1.posc[] ToPosc(List<pos> pos)
         {
             posc[] t = new posc[pos.Count];
             for (int i = 0; i < pos.Count; i++) { t[i].X = pos[i].X; t[i].Y = pos[i].Y; }

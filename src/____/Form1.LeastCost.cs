@@ -66,7 +66,7 @@ namespace 测绘截图
         /// Enumerates every combination of one weight per layer into landscapeparvn, in the same
         /// order as getbarrierpars. bvs holds the weights chosen so far; header gets each name.
         /// </summary>
-        void getbarrierpars2(int lay, List<string> header, double[] bvs, string parv, List<barrier> b)
+        void getlandscapepars(int lay, List<string> header, double[] bvs, string parv, List<barrier> b)
         {
             if (lay == b.Count)
             {
@@ -77,7 +77,7 @@ namespace 测绘截图
             foreach (double d in b[lay].weights)
             {
                 bvs[lay] = d;
-                getbarrierpars2(lay + 1, header, bvs, parv + "," + d, b);
+                getlandscapepars(lay + 1, header, bvs, parv + "," + d, b);
             }
         }
 
@@ -87,7 +87,7 @@ namespace 测绘截图
         /// hands them: thread index, thread count, layers, combinations, sites, xm, xn, yn, ym,
         /// neighbourhood, parstart, parend, flags.
         /// </summary>
-        void process(object o)
+        void processlandscape(object o)
         {
             object[] a = (object[])o;
             int parstart = (int)a[10], parend = (int)a[11];
@@ -108,7 +108,7 @@ namespace 测绘截图
         /// The Preview worker: computes the selected combination (argument 0), progress +1 per site
         /// pair and +1 at the end.
         /// </summary>
-        void process2(object o)
+        void previewlandscape(object o)
         {
             object[] a = (object[])o;
             computelandscape(a, (int)a[0], true);
@@ -126,7 +126,7 @@ namespace 测绘截图
             List<pos> posin = (List<pos>)a[4];
             int xm = (int)a[5], xn = (int)a[6], yn = (int)a[7], ym = (int)a[8], choice = (int)a[9];
             float[,] cost = surface(((List<barrier>)a[2]).ConvertAll(t => t.mat2), ((List<landscapeparv>)a[3])[k].weights);
-            posc[] sites = postopos2(posin);
+            posc[] sites = ToPosc(posin);
             List<int[]> paths = new List<int[]>();
             float[,] mat = leastcost(cost, sites, xm, xn, yn, ym, choice, paths, perpair);
             BinaryWriter bw = new BinaryWriter(new MemoryStream());
@@ -286,7 +286,7 @@ namespace 测绘截图
         /// Marks landscape row id "Y"; called from the worker threads, so the row is changed on the
         /// window's thread.
         /// </summary>
-        void SetLandscapeText1(int id)
+        void MarkLandscapeCalculated(int id)
         {
             listViewDouble1.BeginInvoke(new Action(() => { if (id < listViewDouble1.Items.Count) listViewDouble1.Items[id].SubItems[1].Text = "Y"; }));
         }

@@ -234,11 +234,11 @@ namespace 测绘截图
 																if (isbatch != -2)
 																{
 																	startcmd(Application.ExecutablePath, "Batch");
-																	Dispose1();
+																	ExitForRestart();
 																}
 																else
 																{
-																	MessageBoxa1("Unknown Error, try to restart the software. ");
+																	ShowWorkerError("Unknown Error, try to restart the software. ");
 																	return;
 																}
 															}
@@ -275,9 +275,9 @@ namespace 测绘截图
 																	row10[13] = inyp + (iyp + 1) + ":" + nameyp[iyp];
 																	row10[14] = inyg + (iyg + 1) + ":" + nameyg[iyg];
 																	row10[15] = inC + (ic + 1) + ":" + nameC[ic];
-																	// AddItem1 receives a 16-element row in every case,
+																	// AddResultRow receives a 16-element row in every case,
 																	// matching the 16 list columns.
-																	AddItem1(new ListViewItem(row10));
+																	AddResultRow(new ListViewItem(row10));
 																	break;
 																case 9:
 																	// The single trailing tab leaves the 16th field
@@ -301,7 +301,7 @@ namespace 测绘截图
 																	row9[13] = inyp + (iyp + 1) + ":" + nameyp[iyp];
 																	row9[14] = inyg + (iyg + 1) + ":" + nameyg[iyg];
 																	row9[15] = "";
-																	AddItem1(new ListViewItem(row9));
+																	AddResultRow(new ListViewItem(row9));
 																	break;
 																case 8:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t" + inzg + (izg + 1) + ":" + namezg[izg] + "\t" + inxe + (ixe + 1) + ":" + namexe[ixe] + "\t" + inxp + (ixp + 1) + ":" + namexp[ixp] + "\t" + inxg + (ixg + 1) + ":" + namexg[ixg] + "\t" + inye + (iye + 1) + ":" + nameye[iye] + "\t" + inyp + (iyp + 1) + ":" + nameyp[iyp] + "\t\t\r\n";
@@ -322,7 +322,7 @@ namespace 测绘截图
 																	row8[13] = inyp + (iyp + 1) + ":" + nameyp[iyp];
 																	row8[14] = "";
 																	row8[15] = "";
-																	AddItem1(new ListViewItem(row8));
+																	AddResultRow(new ListViewItem(row8));
 																	break;
 																case 7:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t" + inzg + (izg + 1) + ":" + namezg[izg] + "\t" + inxe + (ixe + 1) + ":" + namexe[ixe] + "\t" + inxp + (ixp + 1) + ":" + namexp[ixp] + "\t" + inxg + (ixg + 1) + ":" + namexg[ixg] + "\t" + inye + (iye + 1) + ":" + nameye[iye] + "\t\t\t\r\n";
@@ -343,7 +343,7 @@ namespace 测绘截图
 																	row7[13] = "";
 																	row7[14] = "";
 																	row7[15] = "";
-																	AddItem1(new ListViewItem(row7));
+																	AddResultRow(new ListViewItem(row7));
 																	break;
 																case 6:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t" + inzg + (izg + 1) + ":" + namezg[izg] + "\t" + inxe + (ixe + 1) + ":" + namexe[ixe] + "\t" + inxp + (ixp + 1) + ":" + namexp[ixp] + "\t" + inxg + (ixg + 1) + ":" + namexg[ixg] + "\t\t\t\t\r\n";
@@ -364,7 +364,7 @@ namespace 测绘截图
 																	row6[13] = "";
 																	row6[14] = "";
 																	row6[15] = "";
-																	AddItem1(new ListViewItem(row6));
+																	AddResultRow(new ListViewItem(row6));
 																	break;
 																case 5:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t" + inzg + (izg + 1) + ":" + namezg[izg] + "\t" + inxe + (ixe + 1) + ":" + namexe[ixe] + "\t" + inxp + (ixp + 1) + ":" + namexp[ixp] + "\t\t\t\t\t\r\n";
@@ -385,7 +385,7 @@ namespace 测绘截图
 																	row5[13] = "";
 																	row5[14] = "";
 																	row5[15] = "";
-																	AddItem1(new ListViewItem(row5));
+																	AddResultRow(new ListViewItem(row5));
 																	break;
 																case 4:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t" + inzg + (izg + 1) + ":" + namezg[izg] + "\t" + inxe + (ixe + 1) + ":" + namexe[ixe] + "\t\t\t\t\t\t\r\n";
@@ -406,7 +406,7 @@ namespace 测绘截图
 																	row4[13] = "";
 																	row4[14] = "";
 																	row4[15] = "";
-																	AddItem1(new ListViewItem(row4));
+																	AddResultRow(new ListViewItem(row4));
 																	break;
 																case 3:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t" + inzg + (izg + 1) + ":" + namezg[izg] + "\t\t\t\t\t\t\t\r\n";
@@ -427,7 +427,7 @@ namespace 测绘截图
 																	row3[13] = "";
 																	row3[14] = "";
 																	row3[15] = "";
-																	AddItem1(new ListViewItem(row3));
+																	AddResultRow(new ListViewItem(row3));
 																	break;
 																case 2:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t" + inzp + (izp + 1) + ":" + namezp[izp] + "\t\t\t\t\t\t\t\t\r\n";
@@ -448,7 +448,7 @@ namespace 测绘截图
 																	row2[13] = "";
 																	row2[14] = "";
 																	row2[15] = "";
-																	AddItem1(new ListViewItem(row2));
+																	AddResultRow(new ListViewItem(row2));
 																	break;
 																case 1:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t" + inze + (ize + 1) + ":" + nameze[ize] + "\t\t\t\t\t\t\t\t\t\r\n";
@@ -469,7 +469,7 @@ namespace 测绘截图
 																	row1[13] = "";
 																	row1[14] = "";
 																	row1[15] = "";
-																	AddItem1(new ListViewItem(row1));
+																	AddResultRow(new ListViewItem(row1));
 																	break;
 																case 0:
 																	line = n.ToString() + "\t" + r.ToString("F10") + "\t" + p.ToString("F10") + "\t" + r2.ToString("F10") + "\t" + inx + (ix + 1) + ":" + namex[ix] + "\t" + iny + (iy + 1) + ":" + namey[iy] + "\t\t\t\t\t\t\t\t\t\t\r\n";
@@ -490,7 +490,7 @@ namespace 测绘截图
 																	row0[13] = "";
 																	row0[14] = "";
 																	row0[15] = "";
-																	AddItem1(new ListViewItem(row0));
+																	AddResultRow(new ListViewItem(row0));
 																	break;
 															}
 															// Several threads append to the same file, so a
@@ -507,7 +507,7 @@ namespace 测绘截图
 																}
 																catch
 																{
-																	if (w == 9) { MessageBoxa1("Results could not be written to '" + resultfile + "'."); return; }
+																	if (w == 9) { ShowWorkerError("Results could not be written to '" + resultfile + "'."); return; }
 																	Thread.Sleep(10);
 																	continue;
 																}

@@ -201,7 +201,7 @@ namespace 测绘截图
         /// <summary>
         /// Adds a result row to listView2 from a worker thread.
         /// </summary>
-        void AddItem1(ListViewItem item)
+        void AddResultRow(ListViewItem item)
         {
             Invoke(new MethodInvoker(delegate { listView2.Items.Add(item); }));
         }
@@ -209,7 +209,7 @@ namespace 测绘截图
         /// <summary>
         /// Shows a message from a worker thread.
         /// </summary>
-        void MessageBoxa1(string text)
+        void ShowWorkerError(string text)
         {
             Invoke(new MethodInvoker(delegate { MessageBox.Show(this, text, "Error"); }));
         }
@@ -218,7 +218,7 @@ namespace 测绘截图
         /// Ends this instance from a worker thread (a new one has been started), so no thread
         /// goes on writing.
         /// </summary>
-        void Dispose1()
+        void ExitForRestart()
         {
             Environment.Exit(0);
         }

@@ -395,7 +395,7 @@ namespace 测绘截图 {
         /// </summary>
         void WriteMatrixFile(float[,] mat2, int id, string output)
         {
-            if (output == "L.bin") SetLandscapeText1(id);
+            if (output == "L.bin") MarkLandscapeCalculated(id);
             BinaryReader br = new BinaryReader(new FileStream(output, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             br.ReadInt32();
             int mcount = br.ReadInt32(), metaend = br.ReadInt32();
