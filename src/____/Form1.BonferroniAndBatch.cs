@@ -12,8 +12,8 @@ namespace 测绘截图
         {
             // Current choices are saved before the file name is built from them.
             this.SaveSettings(null, null);
-            string mantelmatrix = this.comboBox2.Text;
-            string mmatrix = this.comboBox3.Text;
+            string inx = this.comboBox2.Text;
+            string iny = this.comboBox3.Text;
             string matrixstr1 = "";
             string matrixstr2 = "";
             string matrixstr3 = "";
@@ -158,7 +158,7 @@ namespace 测绘截图
             // Empty factor slots add nothing to the name. For example, boxes "D" and "G" with the
             // single factor "L" give "mantel DG.L.txt"; with no factors the dot is left out,
             // giving "mantel DG.txt".
-            string fileName = "mantel " + mantelmatrix + mmatrix + ((matrixstr1 == "") ? "" : ("." + matrixstr1 + matrixstr2 + matrixstr3 + matrixstr4 + matrixstr5 + matrixstr6 + matrixstr7 + matrixstr8 + matrixstr9 + matrixstr10)) + ".txt";
+            string fileName = "mantel " + inx + iny + ((matrixstr1 == "") ? "" : ("." + matrixstr1 + matrixstr2 + matrixstr3 + matrixstr4 + matrixstr5 + matrixstr6 + matrixstr7 + matrixstr8 + matrixstr9 + matrixstr10)) + ".txt";
             if (!File.Exists(fileName))
             {
                 MessageBox.Show("Mantel tests results file '" + fileName + "' doesn't exist.", "Error");
@@ -183,7 +183,7 @@ namespace 测绘截图
                     return;
                 }
                 sr.BaseStream.Position = 0L;
-                string[] sua = GetMatrixFactorName(mantelmatrix);
+                string[] sua = GetMatrixFactorName(inx);
                 double[] ws = new double[sua.Length];
                 double[] statistics = new double[sua.Length];
                 double[] p = new double[lines];

@@ -142,8 +142,8 @@ namespace 测绘截图
         private void button13_Click(object sender, EventArgs e)
         {
             SaveSettings(null, null);
-            string testname = comboBox2.Text;
-            string matname = comboBox3.Text;
+            string inx = comboBox2.Text;
+            string iny = comboBox3.Text;
             string a = "";
             string b = "";
             string c = "";
@@ -255,9 +255,9 @@ namespace 测绘截图
                     break;
             }
             // The factor selections are sorted before being joined, so the file name does not
-            // depend on which boxes were filled. Example: test "T", matrix "M", selections "b" and
+            // depend on which boxes were filled. Example: X "T", Y "M", selections "b" and
             // "a" give "mantel TM.ab.txt".
-            string infile = "mantel " + testname + matname + (a == "" ? "" : ("." + a + b + c + d + e1 + f + g + h + i + j)) + ".txt";
+            string infile = "mantel " + inx + iny + (a == "" ? "" : ("." + a + b + c + d + e1 + f + g + h + i + j)) + ".txt";
             if (!File.Exists(infile))
             {
                 MessageBox.Show("Mantel tests results file '" + infile + "' doesn't exist.", "Error");
@@ -281,7 +281,7 @@ namespace 测绘截图
             }
             sr_in.BaseStream.Position = 0;
 
-            string[] facs = GetMatrixFactorName(testname);
+            string[] facs = GetMatrixFactorName(inx);
             double[] totalcontribute = new double[facs.Length];
             double[] contribute = new double[facs.Length];
             double[] pi = new double[N];
