@@ -716,7 +716,7 @@ namespace Isolation
 
         internal bool Available
         {
-            get { PlayerControllerB l = _local; return Cfg.Enabled.Value && DayActive && l != null && !l.isPlayerDead && l.isPlayerControlled && _errors < 30; }
+            get { return Cfg.Enabled.Value && DayActive && _local != null && !_local.isPlayerDead && _local.isPlayerControlled && _errors < 30; }
         }
 
         /// <summary>
