@@ -399,7 +399,7 @@ namespace 测绘截图
                 // parameter and site objects.
                 for (int i = 0; i < threads.Length; i++)
                 {
-                    threads[i] = new Thread(process);
+                    threads[i] = new Thread(processlandscape);
                     threads[i].IsBackground = true;
                     threads[i].Start(new object[] { i, 
                     threads.Length, barriers, landscapeparvn, posin, xm, xn, yn, ym,comboBox15.SelectedIndex,
