@@ -353,7 +353,7 @@ namespace 测绘截图
             int nnsig;
             PR maxr;
             PR maxr2;
-            double f1 = double.Parse(comboBox8.Text);
+            double alpha = double.Parse(comboBox8.Text);
 
 
 
@@ -363,10 +363,10 @@ namespace 测绘截图
             // The third column (pi) is passed as fdr's P argument and the second column (ri) as
             // its R argument, so significance and ordering inside fdr run on pi, the same value
             // whose -log weights the factor contributions.
-            fdr(id, ri, pi, r2i, f1, out nsigpos, out nsigneg, out nnsig, out maxr, out maxr2);
+            fdr(id, ri, pi, r2i, alpha, out nsigpos, out nsigneg, out nnsig, out maxr, out maxr2);
 
 
-            string s1 = string.Format("Max significant R: \r\n{5}\r\nMax significant R2: \r\n{6}\r\nFDR adjust with alpha={0}\r\n  #total={4}\r\n  #(r < 0)={1}\r\n  #(r = 0)={2}\r\n  #(r > 0)={3}\r\n\r\nContribution of each factor (w*i)", f1, nsigneg, nnsig, nsigpos, N, maxr == null ? "" : maxr.ToString(decstr), maxr2 == null ? "" : maxr2.ToString(decstr));
+            string s1 = string.Format("Max significant R: \r\n{5}\r\nMax significant R2: \r\n{6}\r\nFDR adjust with alpha={0}\r\n  #total={4}\r\n  #(r < 0)={1}\r\n  #(r = 0)={2}\r\n  #(r > 0)={3}\r\n\r\nContribution of each factor (w*i)", alpha, nsigneg, nnsig, nsigpos, N, maxr == null ? "" : maxr.ToString(decstr), maxr2 == null ? "" : maxr2.ToString(decstr));
 
             for (int l = 0; l < facs.Length; l++)
             {

@@ -688,7 +688,7 @@ namespace 测绘截图
 
          string[] nameA = null;
 
-         int[] tt = null;
+         int[] groups = null;
 
          string inx = comboBox2.Text;
 
@@ -722,31 +722,30 @@ namespace 测绘截图
 
          matrixX = getmatrix(inx + ".bin", out namex, ref refname); if (matrixX == null) { MessageBox.Show("All matrices in '" + inx + ".bin' should be calculated first.", "Error"); tabControl1.Enabled = true; return; }
          // Optional group sizes split the rows of X. Example with 10 rows: "3 4" gives 3,4 plus
-         // the remaining 3, so tt = {3,4,3} and att = ".(3,4,3)". "8 5" caps the 5 to 2 and stops,
+         // the remaining 3, so groups = {3,4,3} and groupsuffix = ".(3,4,3)". "8 5" caps the 5 to 2 and stops,
          // giving {8,2}. A non-numeric entry makes int.Parse throw.
-         string[] names = textBox12.Text.Split(new char[3] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
-         string att = "";
-         if (names.Length > 0)
+         string[] sizes = textBox12.Text.Split(new char[3] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+         string groupsuffix = "";
+         if (sizes.Length > 0)
          {
             int smX = matrixX[0].GetLength(0);
             List<int> toadd = new List<int>();
-            tt = new int[names.Length];
-            for (int i = 0; i < names.Length; i++)
+            for (int i = 0; i < sizes.Length; i++)
             {
-               int len = int.Parse(names[i]);
+               int len = int.Parse(sizes[i]);
                if (len > smX) len = smX;
                toadd.Add(len);
                smX -= len;
-               att += len + ",";
+               groupsuffix += len + ",";
                if (smX == 0) break;
             }
             if (smX > 0)
             {
-               att += smX + ",";
+               groupsuffix += smX + ",";
                toadd.Add(smX);
             }
-            tt = toadd.ToArray();
-            att = ".(" + att.Substring(0, att.Length - 1) + ")";
+            groups = toadd.ToArray();
+            groupsuffix = ".(" + groupsuffix.Substring(0, groupsuffix.Length - 1) + ")";
          }
          List<string> keys = new List<string>();
          if (comboBox4.Text != "") keys.Add(comboBox4.Text);
@@ -778,7 +777,7 @@ namespace 测绘截图
             case 10: inze = keys[0]; inzp = keys[1]; inzg = keys[2]; inxe = keys[3]; inxp = keys[4]; inxg = keys[5]; inye = keys[6]; inyp = keys[7]; inyg = keys[8]; inC = keys[9]; break;
          }
          string outfile = "mantel " + inx + iny + (inze == "" ? "" : ("." + inze + inzp + inzg + inxe + inxp + inxg + inye + inyp + inyg + inC)) +
-            (inA == "" ? "" : ("." + inA)) + att + ".txt";
+            (inA == "" ? "" : ("." + inA)) + groupsuffix + ".txt";
          // Unless continuing, an existing output file must be removed through BatchDelete before
          // the run starts.
          if (((Button)sender).Text != "Continue" && File.Exists(outfile) && !BatchDelete(outfile))
@@ -935,7 +934,7 @@ namespace 测绘截图
                namex,namey,nameze,namezp,namezg,namexe,namexp,namexg,nameye,nameyp,nameyg,nameC,
                minperm,maxperm,permstep,blockcount,nThread+cudan.Count,
                ((Button)sender).Text=="Continue",
-               outfile,used,matrixA,inA,nameA,tt
+               outfile,used,matrixA,inA,nameA,groups
             });
          }
          for (int i = 0; i < cudan.Count; i++)
@@ -948,7 +947,7 @@ namespace 测绘截图
                namex,namey,nameze,namezp,namezg,namexe,namexp,namexg,nameye,nameyp,nameyg,nameC,
                minperm,maxperm,permstep,blockcount,nThread+cudan.Count,
                ((Button)sender).Text=="Continue",
-               outfile,used,cudaN[i],cudax[i],cudan[i],cudatype[i],matrixA,inA,nameA,tt
+               outfile,used,cudaN[i],cudax[i],cudan[i],cudatype[i],matrixA,inA,nameA,groups
             });
          }
 
